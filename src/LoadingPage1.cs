@@ -230,12 +230,12 @@ namespace ObroZa
                 // account in response order.
                 Account1 = accounts[(0)].ToString();
                 await SecureStorage.SetAsync("Identifier0", (Account1));
-                // When JustMessages is 0, the utility settings are loaded first and that step then
-                // chains on to Messaging. Otherwise the settings are skipped and only messages are
-                // fetched.
+                // When JustMessages is 0, the utility list and settings are loaded first and that
+                // step then chains on to Messaging. Otherwise the settings are skipped and only
+                // messages are fetched.
                 if (MainPage.JustMessages == 0)
                 {
-                    await SecureStorage.SetAsync("UtilityList", ("Utility"));                    
+                    await SecureStorage.SetAsync("UtilityList", ("UtilityList"));                    
                     FireCallSelection();                    
                 }
                 else

@@ -6,8 +6,6 @@ using System.Threading.Tasks;
 using System.Xml;
 using Newtonsoft.Json;
 using ObroZa.Helpers;
-using ObroZa.Pages;
-using ObroZa.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

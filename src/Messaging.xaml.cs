@@ -2,15 +2,13 @@ using System;
 using ObroZa.Helpers;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using Lottie.Forms;
+using Xamarin.Forms.Xaml;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Linq;
 using System.Net.Mail;
 using Xamarin.Essentials;
-using Xamarin.CommunityToolkit.UI.Views;
-using ObroZa.Pages;
 using Microcharts;
 
 

@@ -2,7 +2,6 @@ using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.Xaml;
 
 namespace ObroZa
@@ -20,7 +19,7 @@ namespace ObroZa
             // here stops that second call from storing or navigating.
             if (e.SelectedItem == null) { return; }
             await SecureStorage.SetAsync("Identifier0", (e.SelectedItem as PayItem).AccountNumber.ToString());
-            await Navigation.PushAsync(new PayNow0(), false);
+            await Navigation.PushAsync(new LoadingPage3(), false);
             ((ListView)sender).SelectedItem = null;
 
         }

@@ -55,6 +55,13 @@ namespace ObroZa
 
         public string EmailAddress { get; set; }
 
+        public SignUpThree()
+        {
+            InitializeComponent();
+            UpdateInfo();
+            BindingContext = this;
+        }
+
         async void UpdateInfo()
         {
             UserName = Helpers.VarCode.UtilityName;
