@@ -155,7 +155,7 @@ namespace ObroZa.Stubs
 
         public Page Screen => Ui(() => Chain().Last());
 
-        public string ScreenName => Ui(() => string.Join("/", Chain().Where(p => !(p is NavigationPage)).Select(p => p.Title == "Menu" && p.Parent is FlyoutPage ? "Menu" : p.GetType().Name)));
+        public string ScreenName => Ui(() => string.Join("/", Chain().Where(p => !(p is NavigationPage)).Select(p => p.GetType() == typeof(ContentPage) ? p.Title : p.GetType().Name)));
 
         /// <summary>The visible elements of a page, in order.</summary>
         static IEnumerable<Element> Visible(Element element)
@@ -165,7 +165,7 @@ namespace ObroZa.Stubs
             IEnumerable<Element> children = ((IElementController)element).LogicalChildren;
             if (element is TableView table) children = table.Root.SelectMany(section => section);
             if (element is ViewCell cell) children = new[] { cell.View };
-            if (element is ListView || element is Page && element != null && children.Any(c => c is Page)) yield break;
+            if (element is ListView || children.Any(c => c is Page)) yield break;
             foreach (var child in children.ToList())
                 foreach (var item in Visible(child)) yield return item;
         }
