@@ -193,8 +193,6 @@ namespace ObroZa
                     response.EnsureSuccessStatusCode();
                     content = await response.Content.ReadAsStringAsync();
 
-                    // This branch does not hide the busy overlay before the alert, unlike the
-                    // catch below.
                     if (Action == "setAccountPaperless")
                     {
                         CallsetAccountPaperless(content);
@@ -255,6 +253,8 @@ namespace ObroZa
                     break;
             }
             content = null;
+            popupActivityView.IsVisible = false;
+            activityIndicator.IsVisible = false;
 
             var identifier1 = await SecureStorage.GetAsync("Identifier0");
             var Key = "Paperless" + identifier1;
