@@ -646,7 +646,9 @@ namespace ObroZa
         {
             try
             {
-                // The reader stops at the first isMaint element; any later ones are ignored.
+                // The reader stops at the first isMaint element; any later ones are ignored. A
+                // value stored by an earlier run is dropped first.
+                SecureStorage.Remove("isMaint");
                 XmlReader xreader = XmlReader.Create(new StringReader(content));
 
                 while (xreader.Read())
@@ -663,7 +665,7 @@ namespace ObroZa
 
                 }
                 // The value is read back from storage rather than from the reader. If the response
-                // had no isMaint element, the value left by an earlier run decides the outcome.
+                // had no isMaint element, it is missing and counts as maintenance.
                 string maintCheck = await SecureStorage.GetAsync("isMaint");
                 // Only the exact text "FALSE" lets start-up continue; any other value, including
                 // "false", means maintenance.
@@ -717,11 +719,11 @@ namespace ObroZa
                                 // The account number is added as it is, with no blank
                                 // substitution, because it defines the record count the other
                                 // lists are padded to.
-                                tempAccounts = xreader.ReadString().ToString();
+                                tempAccounts = xreader.ReadElementContentAsString();
                                 tempaccounts.Add(tempAccounts?.ToString());
                                 break;
                             case ("firstName"):
-                                tempFirstName = xreader.ReadString().ToString();
+                                tempFirstName = xreader.ReadElementContentAsString();
                                 if (tempFirstName == "" || tempFirstName == null)
                                 {
                                     // A blank value is stored as temp1 (" ") rather than "", so
@@ -745,7 +747,7 @@ namespace ObroZa
                                 }
                                 break;
                             case ("lastName"):
-                                tempLastName = xreader.ReadString().ToString();
+                                tempLastName = xreader.ReadElementContentAsString();
                                 if (tempLastName == "" || tempLastName == null)
                                 {
                                     templastName.Add(temp1?.ToString());
@@ -764,7 +766,7 @@ namespace ObroZa
                                 }
                                 break;
                             case ("accountType"):
-                                tempAccountType = xreader.ReadString().ToString();
+                                tempAccountType = xreader.ReadElementContentAsString();
                                 if (tempAccountType == "" || tempAccountType == null)
                                 {
                                     tempaccountType.Add(temp1?.ToString());
@@ -775,7 +777,7 @@ namespace ObroZa
                                 }
                                 break;
                             case ("accountStatus"):
-                                accountStatusItem = xreader.ReadString().ToString();
+                                accountStatusItem = xreader.ReadElementContentAsString();
                                 if (accountStatusItem == "" || accountStatusItem == null)
                                 {
                                     accountStatusList.Add(temp1?.ToString());
@@ -786,7 +788,7 @@ namespace ObroZa
                                 }
                                 break;
                             case ("homeAreaCode"):
-                                tempHomeAreaCode = xreader.ReadString().ToString();
+                                tempHomeAreaCode = xreader.ReadElementContentAsString();
                                 if (tempHomeAreaCode == "" || tempHomeAreaCode == null)
                                 {
                                     temphomeAreaCode.Add(temp1?.ToString());
@@ -797,7 +799,7 @@ namespace ObroZa
                                 }
                                 break;
                             case ("homePhone"):
-                                tempHomePhone = xreader.ReadString().ToString();
+                                tempHomePhone = xreader.ReadElementContentAsString();
                                 if (tempHomePhone == "" || tempHomePhone == null)
                                 {
                                     temphomePhone.Add(temp1?.ToString());
@@ -808,7 +810,7 @@ namespace ObroZa
                                 }
                                 break;
                             case ("billStreetNumber"):
-                                tempBillStreetNumber = xreader.ReadString().ToString();
+                                tempBillStreetNumber = xreader.ReadElementContentAsString();
                                 if (tempBillStreetNumber == "" || tempBillStreetNumber == null)
                                 {
                                     tempbillStreetNumber.Add(temp1?.ToString());
@@ -819,7 +821,7 @@ namespace ObroZa
                                 }
                                 break;
                             case ("billStreetName"):
-                                tempBillStreetName = xreader.ReadString().ToString();
+                                tempBillStreetName = xreader.ReadElementContentAsString();
                                 if (tempBillStreetName == "" || tempBillStreetName == null)
                                 {
                                     tempbillStreetName.Add(temp1?.ToString());
@@ -838,7 +840,7 @@ namespace ObroZa
                                 }
                                 break;
                             case ("billStreetType"):
-                                tempBillStreetType = xreader.ReadString().ToString();
+                                tempBillStreetType = xreader.ReadElementContentAsString();
                                 if (tempBillStreetType == "" || tempBillStreetType == null)
                                 {
                                     tempbillStreetType.Add(temp1?.ToString());
@@ -857,7 +859,7 @@ namespace ObroZa
                                 }
                                 break;
                         case ("billCity"):
-                            tempBillCity = xreader.ReadString().ToString();
+                            tempBillCity = xreader.ReadElementContentAsString();
                             if (tempBillCity == "" || tempBillCity == null)
                             {
                                 tempbillCity.Add(temp1?.ToString());
@@ -868,7 +870,7 @@ namespace ObroZa
                             }
                             break;
                             case ("billState"):
-                                tempBillState = xreader.ReadString().ToString();
+                                tempBillState = xreader.ReadElementContentAsString();
                                 if (tempBillState == "" || tempBillState == null)
                                 {
                                     tempbillState.Add(temp1?.ToString());
@@ -879,7 +881,7 @@ namespace ObroZa
                                 }
                                 break;
                             case ("billZip"):
-                                tempBillZip = xreader.ReadString().ToString();
+                                tempBillZip = xreader.ReadElementContentAsString();
                                 if (tempBillZip == "" || tempBillZip == null)
                                 {
                                     tempbillZip.Add(temp1?.ToString());
@@ -890,7 +892,7 @@ namespace ObroZa
                                 }
                                 break;
                             case ("svcStreetNumber"):
-                                tempSvcStreetNumber = xreader.ReadString().ToString();
+                                tempSvcStreetNumber = xreader.ReadElementContentAsString();
                                 if (tempSvcStreetNumber == "" || tempSvcStreetNumber == null)
                                 {
                                     tempsvcStreetNumber.Add(temp1?.ToString());
@@ -901,7 +903,7 @@ namespace ObroZa
                                 }
                                 break;
                             case ("svcStreetName"):
-                                tempSvcStreetName = xreader.ReadString().ToString();
+                                tempSvcStreetName = xreader.ReadElementContentAsString();
                                 if (tempSvcStreetName == "" || tempSvcStreetName == null)
                                 {
                                     tempsvcStreetName.Add(temp1?.ToString());
@@ -920,7 +922,7 @@ namespace ObroZa
                                 }
                                 break;
                             case ("svcStreetType"):
-                                tempSvcStreetType = xreader.ReadString().ToString();
+                                tempSvcStreetType = xreader.ReadElementContentAsString();
                                 if (tempSvcStreetType == "" || tempSvcStreetType == null)
                                 {
                                     tempsvcStreetType.Add(temp1?.ToString());
@@ -931,7 +933,7 @@ namespace ObroZa
                                 }
                                 break;
                             case ("svcAddressUnit"):
-                                tempSvcAddressUnit = xreader.ReadString().ToString();
+                                tempSvcAddressUnit = xreader.ReadElementContentAsString();
                                 if (tempSvcAddressUnit == "" || tempSvcAddressUnit == null)
                                 {
                                     tempsvcAddressUnit.Add(temp1?.ToString());
@@ -942,7 +944,7 @@ namespace ObroZa
                                 }
                                 break;
                             case ("meterNumber"):
-                                tempMeterNumber = xreader.ReadString().ToString();
+                                tempMeterNumber = xreader.ReadElementContentAsString();
                                 if (tempMeterNumber == "" || tempMeterNumber == null)
                                 {
                                     tempmeterNumber.Add(temp1?.ToString());
@@ -953,7 +955,7 @@ namespace ObroZa
                                 }
                                 break;
                             case ("mapNo"):
-                                tempMapNumber = xreader.ReadString().ToString();
+                                tempMapNumber = xreader.ReadElementContentAsString();
                                 if (tempMapNumber == "" || tempMapNumber == null)
                                 {
                                     tempmapNumber.Add(temp1?.ToString());
@@ -964,7 +966,7 @@ namespace ObroZa
                                 }
                                 break;
                             case ("disconnectFlag"):
-                                tempDisconnectFlag = xreader.ReadString().ToString();
+                                tempDisconnectFlag = xreader.ReadElementContentAsString();
                                 if (tempDisconnectFlag == "" || tempDisconnectFlag == null)
                                 {
                                     tempdisconnectFlag.Add(temp1?.ToString());
@@ -975,7 +977,7 @@ namespace ObroZa
                                 }
                                 break;
                             case ("servicetype"):
-                                tempServicetype = xreader.ReadString().ToString();
+                                tempServicetype = xreader.ReadElementContentAsString();
                                 if (tempServicetype == "" || tempServicetype == null)
                                 {
                                     tempservicetype.Add(temp1?.ToString());
@@ -1073,15 +1075,15 @@ namespace ObroZa
                                 {
                                     tempservicetype.Add(temp2?.ToString());
                                 }
-                                // This case does not call ReadString, so the reader must be
-                                // advanced explicitly. Otherwise the loop would see the same
-                                // element again and never reach EOF.
+                                // This case reads no content, so the reader must be advanced
+                                // explicitly. Otherwise the loop would see the same element again
+                                // and never reach EOF.
                                 xreader.Read();
                                 break;
                             default:
                                 // Elements that are not listed are skipped one node at a time. The
-                                // cases above advance through ReadString instead, which consumes
-                                // the element's text.
+                                // cases above advance through ReadElementContentAsString instead,
+                                // which consumes the element, an empty one such as <homePhone/> too.
                                 xreader.Read();
                                 break;
                         }

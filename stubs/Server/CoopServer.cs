@@ -132,7 +132,9 @@ namespace ObroZa.Stubs
         static string Page(string title, string text) =>
             $"<!DOCTYPE html><html><head><title>{WebUtility.HtmlEncode(title)}</title></head><body><h1>{WebUtility.HtmlEncode(title)}</h1><p>{WebUtility.HtmlEncode(text)}</p></body></html>";
 
-        static string El(string name, string value) => $"<{name}>{SecurityElement.Escape(value ?? "")}</{name}>";
+        // An empty value is written as an empty element, <name />, as XML writers do.
+        static string El(string name, string value) =>
+            string.IsNullOrEmpty(value) ? $"<{name} />" : $"<{name}>{SecurityElement.Escape(value)}</{name}>";
 
         static string Response(string inner) => "<response>" + inner + "</response>";
 
