@@ -33,6 +33,8 @@ namespace ObroZa
         string ATSID1, ATSID2, ATSID3, ATSID4, ATSID5, ATSID6, ATSID7, ATSID8, ATSID9, ATSID10, ATSID11, ATSID12, ATSID13;
         public string temp1 = " ";
         public string temp2 = " ";
+        // The service sends US amounts such as "$1,234.50", whatever the phone's own culture.
+        static readonly CultureInfo usAmounts = new CultureInfo("en-US");
         public LoadingPage3()
         {
             InitializeComponent();
@@ -62,7 +64,7 @@ namespace ObroZa
         async void UpdateObjectValues()
         {
             // An empty total means neither pastDueAmount nor a prepaid balance has set it in this
-            // or any earlier load, and it is treated as a failed request.
+            // load, and it is treated as a failed request.
             if (String.IsNullOrEmpty(TotalAmount))
             {
                 await DisplayAlert("Alert", "There was a problem processing your request. Please check your network connection and try your request again", "Ok");
@@ -247,7 +249,9 @@ namespace ObroZa
             try
             {
                 // ReadString consumes the element's text and leaves the reader on the end tag, so
-                // the next Read moves on to the following node.
+                // the next Read moves on to the following node. A value stored by an earlier run
+                // is dropped first.
+                SecureStorage.Remove("isMaint");
                 XmlReader reader = XmlReader.Create(new StringReader(content));
                 while (reader.Read())
                 {
@@ -256,8 +260,7 @@ namespace ObroZa
                         if (reader.NodeType == XmlNodeType.Element)
                         {
                             // Only the first isMaint element is stored. If the reply has none, the
-                            // read-back below returns whatever an earlier run stored under the
-                            // same key.
+                            // read-back below finds nothing.
                             await SecureStorage.SetAsync("isMaint", reader.ReadString());
                             break;
                         }
@@ -323,8 +326,12 @@ namespace ObroZa
             try
             {
                 XmlReader reader = XmlReader.Create(new StringReader(content));
-                // The static fields are not cleared before parsing, so an element missing from
-                // this response leaves the value from an earlier load in place.
+                // The static fields are cleared before parsing, so an element missing from this
+                // response leaves no value from an earlier load in place.
+                AllowIVRCutoffPayment = disconnectFlag = disconnectFlagYN = delinquentFlag = cutoffListYN = Balance = PastDueAmount = TotalAmount = null;
+                DueDate = LastPayment = PaymentDate = CODate = IsPrepaid = isPrepaidYN = PrepaidBalance = prepaidBalanceDEC = timeExtensionEligibleYN = null;
+                LastFourOfssn = minPrepayPaymentAmountDEC = cutOffAmountDEC = reconnectFeeDEC = reconnectTotalFeeDEC = echecksYN = null;
+                d = g = 0;
                 while (reader.Read())
                 {
                     if (reader.Name.Equals("AllowIVRCutoffPayment"))
@@ -360,12 +367,11 @@ namespace ObroZa
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            // NumberStyles.Currency parses with the current culture, so a symbol
-                            // and group separators such as "$1,234.50" are accepted. A
-                            // FormatException here is not caught by the XmlException handler and
-                            // escapes this async void method.
-                            d = decimal.Parse(reader.ReadString().ToString(), NumberStyles.Currency);
-                            Balance = String.Format("{0:0.00}", d);
+                            // NumberStyles.Currency parses with US settings, so a symbol and group
+                            // separators such as "$1,234.50" are accepted. A FormatException here
+                            // goes to the same handler as an XmlException.
+                            d = decimal.Parse(reader.ReadString().ToString(), NumberStyles.Currency, usAmounts);
+                            Balance = String.Format(usAmounts, "{0:0.00}", d);
                         }
                     }
                     if (reader.Name.Equals("pastDueAmount"))
@@ -374,12 +380,11 @@ namespace ObroZa
                         {
                             // TotalAmount is settled here, using d from the balance element read
                             // earlier in the same loop, so balance must come before pastDueAmount
-                            // in the response; otherwise d still holds the value from a previous
-                            // load. Example: balance 120.50 and past due 120.50 give 120.50;
-                            // balance 0.00 and past due 35.00 give 35.00; balance 80.00 and past
-                            // due 20.00 give 80.00.
-                            g = decimal.Parse(reader.ReadString().ToString(), NumberStyles.Currency);
-                            PastDueAmount = String.Format("{0:0.00}", g);
+                            // in the response; otherwise d is still 0. Example: balance 120.50 and
+                            // past due 120.50 give 120.50; balance 0.00 and past due 35.00 give
+                            // 35.00; balance 80.00 and past due 20.00 give 80.00.
+                            g = decimal.Parse(reader.ReadString().ToString(), NumberStyles.Currency, usAmounts);
+                            PastDueAmount = String.Format(usAmounts, "{0:0.00}", g);
 
                             //set the TotalAmount variable to the correct amount in case the amount info is only provided in one of the pastDueAmount or Balance values
                             var dBal = d;
@@ -387,11 +392,11 @@ namespace ObroZa
                             if (dBal == gPDA)
                             {
                                 var S = gPDA;
-                                TotalAmount = S.ToString("0.00");
+                                TotalAmount = S.ToString("0.00", usAmounts);
                             }
                             else if (Balance == "0.00" && PastDueAmount != "0.00")
                             {
-                                TotalAmount = gPDA.ToString("0.00");
+                                TotalAmount = gPDA.ToString("0.00", usAmounts);
                             }
                             else
                             {
@@ -411,7 +416,7 @@ namespace ObroZa
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            LastPayment = decimal.Parse(reader.ReadString().ToString(), NumberStyles.Currency).ToString("0.00");
+                            LastPayment = decimal.Parse(reader.ReadString().ToString(), NumberStyles.Currency, usAmounts).ToString("0.00", usAmounts);
                         }
                     }
                     if (reader.Name.Equals("lastPaymentDate"))
@@ -442,11 +447,10 @@ namespace ObroZa
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            PrepaidBalance = decimal.Parse(reader.ReadString().ToString(), NumberStyles.Currency).ToString("0.00");
+                            PrepaidBalance = decimal.Parse(reader.ReadString().ToString(), NumberStyles.Currency, usAmounts).ToString("0.00", usAmounts);
                             prepaidBalanceDEC = PrepaidBalance;
                             // This replaces the total only when isPrepaidYN was read before this
-                            // element; IsPrepaid is static, so with the opposite order the test
-                            // sees the flag from the previous load.
+                            // element; with the opposite order IsPrepaid is still empty.
                             if (IsPrepaid == "Y")
                             {
                                 TotalAmount = PrepaidBalance;
@@ -583,7 +587,7 @@ namespace ObroZa
                 UpdateObjectValues();
                 content = null;
             }
-            catch (XmlException xmlex)
+            catch (Exception xmlex) when (xmlex is XmlException || xmlex is FormatException)
             {
                 //Exception Messaging
                 string ExceptionString = xmlex.ToString();

@@ -166,6 +166,7 @@ namespace ObroZa.Stubs
                             foreach (var f in DetailFields)
                             {
                                 var n = a[f];
+                                if (n == null && f != "reconnectTotal") continue;   // a field the data lacks is left out
                                 string v = f == "reconnectTotal" ? Money(Dec(a["CutoffAmount"]) + Dec(a["reconnectFee"]))
                                     : f == "ssn" ? Last4((string)n)
                                     : DateFields.Contains(f) && n is JsonValue dv && dv.TryGetValue(out int days)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Xunit;
 
 namespace ObroZa.Tests
@@ -202,6 +203,61 @@ namespace ObroZa.Tests
             Assert.Contains("label: Account: 100103", shown);
             Assert.Contains("label: Amount Due: $42.00", shown);
             Assert.Equal("15.00", LoadingPage3.Balance);
+        }
+    }
+
+    public class CommaCulturePayTests : AppTest
+    {
+        [Fact]
+        public void AmountsAreReadTheSameOnAPhoneThatWritesDecimalCommas()
+        {
+            SignIn();
+            var before = Phone.Ui(() => CultureInfo.CurrentCulture);
+            Phone.Ui(() => CultureInfo.CurrentCulture = new CultureInfo("de-DE"));
+            try
+            {
+                var shown = Do("tap Menu", "select MenuList 1", "select News 0", "show");
+                Assert.Contains("label: Amount Due: $120.50", shown);
+                Assert.Contains("label: Past Due: $20.00", shown);
+            }
+            finally
+            {
+                Phone.Ui(() => CultureInfo.CurrentCulture = before);
+            }
+        }
+    }
+
+    public class EmptyAmountPayTests : AppTest
+    {
+        public EmptyAmountPayTests() : base(data => data.Replace("\"prepaidBalance\": 0", "\"prepaidBalance\": \"\"")) { }
+
+        [Fact]
+        public void AnEmptyAmountInTheReplyShowsTheErrorAndReturnsToTheMenu()
+        {
+            SignIn();
+            var lines = Do("tap Menu", "select MenuList 1", "select News 0");
+
+            Assert.StartsWith("alert: Alert | There was a problem processing your request.", Alert(lines));
+            Do("ok");
+            Assert.EndsWith("MenuPage/Messaging", Screen);
+        }
+    }
+
+    public class MissingAmountPayTests : AppTest
+    {
+        // Account 100103's details come back without a past due amount.
+        public MissingAmountPayTests() : base(data => data.Replace("\"pastDueAmount\": 0, \"lastBillDueDate\": 30", "\"lastBillDueDate\": 30")) { }
+
+        [Fact]
+        public void AnAccountLoadedAfterAnotherShowsNoneOfItsAmounts()
+        {
+            SignIn();
+            Do("tap Menu", "select MenuList 1", "select News 0", "tap Cancel");
+            var lines = Do("tap Menu", "select MenuList 1", "select News 1");
+
+            Assert.StartsWith("alert: Alert | There was a problem processing your request.", Alert(lines));
+            Do("ok");
+            Assert.EndsWith("MenuPage/Messaging", Screen);
         }
     }
 }
