@@ -57,6 +57,9 @@ namespace ObroZa
 
         public SignUpThree()
         {
+            // A new page starts with no question picked, whatever an earlier page picked.
+            Question = null;
+            secretAnswerId = null;
             InitializeComponent();
             UpdateInfo();
             BindingContext = this;
@@ -311,6 +314,8 @@ namespace ObroZa
         {
             try
             {
+                // A status stored by an earlier registration is dropped first.
+                SecureStorage.Remove("Status");
                 XmlReader xmlReader = XmlReader.Create(new StringReader(content));
                 while (xmlReader.Read())
                 {

@@ -42,9 +42,8 @@ namespace ObroZa
             EmailNumber = Email.Text;
             PasswordNumber = Password.Text;
             ConfirmNumber = Confirm.Text;
-            // Only a null email is rejected; an empty or malformed address still passes this
-            // check.
-            if (EmailNumber != null)
+            // A null or empty email is rejected; a malformed address still passes this check.
+            if (!string.IsNullOrEmpty(EmailNumber))
             {
                 // Both values must be non-null and equal; a null confirmation never matches
                 // because the conditional access yields null.

@@ -8,15 +8,6 @@ namespace ObroZa.Tests
         const string Failed = "alert: Error | Registration Failed!";
         const string Missing = "alert: Alert | Please Make Sure That You Have Selected A Secret Question";
 
-        public SignUpTests()
-        {
-            // SignUpThree keeps the picked question in statics that outlive the page and the
-            // phone, so a question picked in an earlier test would pass "no question picked".
-            // A fresh install starts with them empty.
-            SignUpThree.Question = null;
-            SignUpThree.secretAnswerId = null;
-        }
-
         List<string> ToSignUpThree(string account = "200201", string verification = "4321", string email = "new@example.com") =>
             Do("tap Sign Up", "type Account " + account, "type Verification " + verification, "tap Next",
                "type Email " + email, "type Password Pa55word", "type Confirm Pa55word", "tap Next");
@@ -96,6 +87,11 @@ namespace ObroZa.Tests
                 Assert.Equal("MainPage", Screen);
                 Assert.Equal(reason, Stored("StatusMsg"));
             }
+
+            // A retry on a new page needs a question picked again.
+            ToSignUpThree();
+            Assert.StartsWith(Missing, Alert(Do("type Secret Pratt", "tap Submit")));
+            Do("ok", "tap Cancel");
 
             // Nobody was registered: the new user's password signs nobody in.
             Do("type Email new@example.com", "type Password Pa55word", "tap Sign In");
