@@ -42,10 +42,10 @@ namespace ObroZa
             activityIndicator.IsVisible = true;
 
             // Escaped as SOPage does, because the JSON body below is built without escaping:
-            // backslashes are doubled before quotes are escaped.
+            // backslashes are doubled before quotes, line breaks and tabs are escaped.
             StringBuilder stringBuilder = new StringBuilder(OutageText.Text);
             stringBuilder = stringBuilder.Replace(System.Environment.NewLine, " ");
-            stringBuilder = stringBuilder.Replace("\\", "\\\\").Replace("\"", "\\\"");
+            stringBuilder = stringBuilder.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", "\\t");
             OutageComment = stringBuilder.ToString();
 
             if (string.IsNullOrEmpty(OutageComment))

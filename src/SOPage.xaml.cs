@@ -114,12 +114,12 @@ namespace ObroZa
 
             StringBuilder stringBuilder = new StringBuilder(SOText.Text);
             // Only the platform's NewLine sequence becomes a space; a lone '\n' or '\r' of a
-            // different style stays in the text.
+            // different style stays in the text, escaped below.
             stringBuilder = stringBuilder.Replace(System.Environment.NewLine, " ");
             // Backslashes must be doubled before quotes are escaped. If the order were reversed,
             // the backslash added before each quote would be doubled too and the JSON string would
-            // break. Control characters other than the newline are not escaped.
-            stringBuilder = stringBuilder.Replace("\\", "\\\\").Replace("\"", "\\\"");
+            // break. Carriage returns, line feeds and tabs are escaped too, as JSON requires.
+            stringBuilder = stringBuilder.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", "\\t");
             SOComment = stringBuilder.ToString();
 
             // An empty comment is sent as "None", the same filler used for the unused request
@@ -144,7 +144,7 @@ namespace ObroZa
 
             StringBuilder stringBuilder = new StringBuilder(SOText.Text);
             stringBuilder = stringBuilder.Replace(System.Environment.NewLine, " ");
-            stringBuilder = stringBuilder.Replace("\\", "\\\\").Replace("\"", "\\\"");
+            stringBuilder = stringBuilder.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", "\\t");
             SOComment = stringBuilder.ToString();
 
             if (string.IsNullOrEmpty(SOComment))

@@ -23,7 +23,7 @@ namespace ObroZa.Tests
             Assert.Equal("MenuPage/ReportOutage", Screen);
             Assert.Contains("label: 100101", Do("show"));
 
-            const string seen = "Pole down on \"Walnut\" \\ lines sparking";
+            const string seen = "Pole down on \"Walnut\" \\ lines\tsparking";
             var lines = Do("type OutageText " + seen, "tap Submit");
 
             Assert.StartsWith("alert: Success | ** Your outage has been reported!", Alert(lines));

@@ -10,15 +10,15 @@ namespace ObroZa.Tests
         {
             SignIn();
             Do("tap Menu", "select MenuList 3", "pick SOPicker 1");
-            // A quote and a backslash must be escaped for the request's JSON; the platform's line
-            // break becomes a space.
-            Phone.Ui(() => ((Xamarin.Forms.Editor)Phone.Screen.FindByName("SOText")).Text = "Meter says \"E1\"\nat C:\\box");
+            // A quote, a backslash and a tab must be escaped for the request's JSON; the platform's
+            // line break becomes a space.
+            Phone.Ui(() => ((Xamarin.Forms.Editor)Phone.Screen.FindByName("SOText")).Text = "Meter says \"E1\"\nat C:\\box\tnow");
 
             var lines = Do("tap Submit");
 
             Assert.Contains(lines, l => l.StartsWith("alert: Success | ") && l.Contains("Service Order #:  5001."));
             var order = Assert.Single(Server.ServiceOrders);
-            Assert.Equal(("100101", "12", "Meter says \"E1\" at C:\\box", "5001"), order);
+            Assert.Equal(("100101", "12", "Meter says \"E1\" at C:\\box\tnow", "5001"), order);
             Do("ok");
             Assert.EndsWith("MenuPage/Messaging", Screen);
         }
