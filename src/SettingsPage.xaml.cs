@@ -26,6 +26,9 @@ namespace ObroZa
 
         string ATSID1, ATSID2, ATSID3, ATSID4, ATSID5, ATSID6, ATSID7, ATSID8, ATSID9, ATSID10, ATSID11, ATSID12, ATSID13;
 
+        // The paperless flag as it was before the switch saved "true", put back if the request fails.
+        string paperlessBefore;
+
         public string appid { get; set; }
         public bool result { get; set; }
 
@@ -93,6 +96,7 @@ namespace ObroZa
                     {
 
                         // Remove and then Add, because Add throws on an existing key.
+                        paperlessBefore = Application.Current.Properties[Key].ToString();
                         Application.Current.Properties.Remove(Key);
                         Application.Current.Properties.Add(Key, "true");
                         popupActivityView.IsVisible = true;
@@ -101,7 +105,7 @@ namespace ObroZa
 
                         await SecureStorage.SetAsync("SoapAction", "setAccountPaperless");
                         // Not awaited. The "true" saved just above is overwritten with "false" if
-                        // the reply says no.
+                        // the reply says no, and with its earlier value if the request fails.
                         ATSCallSelection();
                     }
                     else
@@ -215,6 +219,11 @@ namespace ObroZa
                 catch (Exception e)
                 {
                     var i = e.ToString();
+                    if (paperlessBefore != null)
+                    {
+                        Application.Current.Properties["Paperless" + ATSID1] = paperlessBefore;
+                        await Application.Current.SavePropertiesAsync();
+                    }
                     popupActivityView.IsVisible = false;
                     activityIndicator.IsVisible = false;
 

@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using ObroZa.Helpers;
 using Xunit;
 
 namespace ObroZa.Tests
@@ -62,6 +63,22 @@ namespace ObroZa.Tests
             Do("tap Menu", "select MenuList 1", "select News 1", "tap Cancel", "tap Menu", "select MenuList 4");
             Assert.Equal("100103", Stored("Identifier0"));
             Assert.Contains("switch Paperless (Paperless Billing): off", Do("show"));
+        }
+
+        [Fact]
+        public void AFailedRequestLeavesTheStoredFlagAsItWas()
+        {
+            SignIn();
+            Do("tap Menu", "select MenuList 4", "switch Paperless on", "ok", "switch Paperless off");
+            Assert.Equal("false", StoredPaperless("100101"));
+
+            VarCode.AppUrl = Server.BaseUrl + "/down";
+            var lines = Do("switch Paperless on");
+
+            Assert.StartsWith("alert: Alert | There was a problem processing your request.", Alert(lines));
+            Assert.Equal("false", StoredPaperless("100101"));
+            Do("ok");
+            Assert.EndsWith("MenuPage/Messaging", Screen);
         }
 
         [Fact]
