@@ -9,7 +9,6 @@ using ObroZa.Helpers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using MGROA = ObroZa.Helpers.VarCode;
 
 namespace ObroZa
 {
@@ -23,7 +22,7 @@ namespace ObroZa
         public string EmailAddress { get; set; }
 
         public string URL { get; set; }
-        public string l;
+        public string sessionGuid;
         string ATSID1, ATSID2, ATSID3, ATSID4, ATSID5, ATSID6, ATSID7, ATSID8, ATSID9, ATSID10, ATSID11, ATSID12, ATSID13;
         public interface IAppHandler
         {
@@ -213,7 +212,7 @@ namespace ObroZa
                     ",\"ATSkey12\":" + JsonValue(ATSID12) +
                     ",\"ATSkey13\":" + JsonValue(ATSID13) + "}";
 
-            string Url = MGROA.AppUrl;
+            string Url = VarCode.AppUrl;
             string Action = await SecureStorage.GetAsync("SoapAction");
 
             string content = null;
@@ -269,15 +268,15 @@ namespace ObroZa
                 await SecureStorage.GetAsync("UserURL");
 
                 // The response is read as XML even though the request was JSON. Only the text of
-                // the last sessionGuid element is kept in l; a body that is not well-formed XML
-                // lands in the XmlException handler.
+                // the last sessionGuid element is kept; a body that is not well-formed XML lands in
+                // the XmlException handler.
                 XmlReader reader = XmlReader.Create(new System.IO.StringReader(content));
                 while (reader.Read())
                 {
                     if ((reader.Name.Equals("sessionGuid")) && (reader.NodeType == XmlNodeType.Element))
                     {
                         await SecureStorage.GetAsync("DialogEnabled");
-                        l = reader.ReadString();
+                        sessionGuid = reader.ReadString();
                     }
                     if (reader.EOF)
                         break;
@@ -285,7 +284,7 @@ namespace ObroZa
 
                 // An empty or missing sessionGuid is treated as a failed login, so the portal is
                 // never opened without a session.
-                if (string.IsNullOrEmpty(l))
+                if (string.IsNullOrEmpty(sessionGuid))
                 {
                     popupActivityView.IsVisible = false;
                     activityIndicator.IsVisible = false;
@@ -299,13 +298,13 @@ namespace ObroZa
                     // The session value and the stored Identifier0 are appended to AccountURL
                     // without URL encoding, so AccountURL must already end where the session value
                     // belongs.
-                    var Tempaa1 = VarCode.AccountURL + l + "&accountno=" + accountNumber;
+                    var portalUrl = VarCode.AccountURL + sessionGuid + "&accountno=" + accountNumber;
 
                     {
                         await SecureStorage.SetAsync("DialogEnabled", "1");
                         // The URL is stored under LoadedURL and read back before it is given to
                         // the web view.
-                        await SecureStorage.SetAsync("LoadedURL", Tempaa1);
+                        await SecureStorage.SetAsync("LoadedURL", portalUrl);
                         URL = await SecureStorage.GetAsync("LoadedURL");
                         WebContent.Source = URL;
                         content = null;
