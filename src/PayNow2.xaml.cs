@@ -1,5 +1,3 @@
-#pragma warning disable CS1591
-
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -8,7 +6,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace ObroZa {
-    public partial class PayNow2 : global::Xamarin.Forms.ContentPage {
+    public partial class PayNow2 : ContentPage {
         public string l;
         public bool VisibleEntry {
             get;
@@ -19,12 +17,12 @@ namespace ObroZa {
         /// These fields are static, so they outlive this page instance and keep whatever address
         /// the last run set until something overwrites them.
         /// </summary>
-        public static string FN1 {
+        public static string FirstName {
             get;
             set;
         }
 
-        public static string LN1 {
+        public static string LastName {
             get;
             set;
         }
@@ -59,7 +57,7 @@ namespace ObroZa {
             set;
         }
 
-        public int SOIndex {
+        public int StateIndex {
             get;
             set;
         }
@@ -115,18 +113,18 @@ namespace ObroZa {
 			Device.BeginInvokeOnMainThread(async () =>
 
 			{
-				string Info1 = null;
+				string accountAddress = null;
 
-				// Every account equal to "Identifier0" overwrites Info1, so the last match wins;
-				// with no match Info1 stays null and the prompt shows only the question.
+				// Every account equal to "Identifier0" overwrites accountAddress, so the last match
+				// wins; with no match it stays null and the prompt shows only the question.
 				for (int n = 0; n <= LoadingPage1.accounts.Count - 1; n++)
 				{
-					var Account000 = await SecureStorage.GetAsync("Identifier0");
-					if (LoadingPage1.accounts[n] == Account000)
+					var selectedAccount = await SecureStorage.GetAsync("Identifier0");
+					if (LoadingPage1.accounts[n] == selectedAccount)
 					{
 						// Substring(0, 5) requires every BillZipList entry to have at least 5
 						// characters, e.g. "123456789" gives "12345"; a shorter one throws.
-						Info1 = Environment.NewLine
+						accountAddress = Environment.NewLine
 						+ Environment.NewLine + LoadingPage1.FirstNameList[n] + " " + LoadingPage1.LastNameList[n]
 						+ Environment.NewLine + LoadingPage1.completeBillAddressList[n]
 						+ Environment.NewLine + LoadingPage1.BillCityList[n] + ", " + LoadingPage1.BillStateList[n]
@@ -135,7 +133,7 @@ namespace ObroZa {
 					}
 				}
 
-				if (await DisplayAlert("Billing Information", "Would you like to use the following billing address for this transaction?" + Info1, "Yes", "No"))
+				if (await DisplayAlert("Billing Information", "Would you like to use the following billing address for this transaction?" + accountAddress, "Yes", "No"))
 				{
 					if (await DisplayAlert("Save Information", "Would you like to save this billing address for future payments?", "Yes", "No"))
                     {
@@ -143,11 +141,11 @@ namespace ObroZa {
 						// accounts would push more than one page.
 						for (int n = 0; n <= LoadingPage1.accounts.Count - 1; n++)
 						{
-							var Account00 = await SecureStorage.GetAsync("Identifier0");
-							if (LoadingPage1.accounts[n] == Account00)
+							var selectedAccount = await SecureStorage.GetAsync("Identifier0");
+							if (LoadingPage1.accounts[n] == selectedAccount)
 							{
-								FN1 = LoadingPage1.FirstNameList[n];
-								LN1 = LoadingPage1.LastNameList[n];
+								FirstName = LoadingPage1.FirstNameList[n];
+								LastName = LoadingPage1.LastNameList[n];
 								BillingAddress = LoadingPage1.completeBillAddressList[n];
 								City = LoadingPage1.BillCityList[n];
 								State = LoadingPage1.BillStateList[n];
@@ -159,8 +157,8 @@ namespace ObroZa {
 
 								// Saved in this order; if one SetAsync throws, the keys before it
 								// stay written and the later ones keep their old values.
-								await SecureStorage.SetAsync("BFirstName", FN1);
-								await SecureStorage.SetAsync("BLastName", LN1);
+								await SecureStorage.SetAsync("BFirstName", FirstName);
+								await SecureStorage.SetAsync("BLastName", LastName);
 								await SecureStorage.SetAsync("BAddress", BillingAddress);
 								await SecureStorage.SetAsync("BCity", City);
 								await SecureStorage.SetAsync("BState", State);
@@ -176,11 +174,11 @@ namespace ObroZa {
                     {
 						for (int n = 0; n <= LoadingPage1.accounts.Count - 1; n++)
 						{
-							var Account000 = await SecureStorage.GetAsync("Identifier0");
-							if (LoadingPage1.accounts[n] == Account000)
+							var selectedAccount = await SecureStorage.GetAsync("Identifier0");
+							if (LoadingPage1.accounts[n] == selectedAccount)
 							{
-								FN1 = LoadingPage1.FirstNameList[n];
-								LN1 = LoadingPage1.LastNameList[n];
+								FirstName = LoadingPage1.FirstNameList[n];
+								LastName = LoadingPage1.LastNameList[n];
 								BillingAddress = LoadingPage1.completeBillAddressList[n];
 								City = LoadingPage1.BillCityList[n];
 								State = LoadingPage1.BillStateList[n];
@@ -229,8 +227,8 @@ namespace ObroZa {
                 {
 					// Values are read again rather than reusing BFN and the others, which also
 					// pulls "BEmail", a key that is not shown in the prompt.
-					FN1 = await SecureStorage.GetAsync("BFirstName");
-					LN1 = await SecureStorage.GetAsync("BLastName");
+					FirstName = await SecureStorage.GetAsync("BFirstName");
+					LastName = await SecureStorage.GetAsync("BLastName");
 					BillingAddress = await SecureStorage.GetAsync("BAddress");
 					City = await SecureStorage.GetAsync("BCity");
 					State = await SecureStorage.GetAsync("BState");
@@ -267,13 +265,13 @@ namespace ObroZa {
 		void OnPickerSelectedIndexChanged(object sender, EventArgs e)
 		{
 			var picker = (Picker)sender;
-			SOIndex = picker.SelectedIndex;
+			StateIndex = picker.SelectedIndex;
 
 			// SelectedIndex is -1 when nothing is selected; State keeps its previous value in that
 			// case.
-			if (SOIndex != -1)
+			if (StateIndex != -1)
 			{
-				State = picker.Items[SOIndex];
+				State = picker.Items[StateIndex];
 			}
 		}
 
@@ -308,14 +306,14 @@ namespace ObroZa {
 				await DisplayAlert("Error", "Please make sure that you entered the First Name located your credit card.", "Ok");
 				return;
 			}
-			FN1 = FirstName2.Text;
+			FirstName = FirstName2.Text;
 
 			if (string.IsNullOrEmpty(LastName2.Text))
 			{
 				await DisplayAlert("Error", "Please make sure that you entered the Last Name located your credit card.", "Ok");
 				return;
 			}
-			LN1 = LastName2.Text;
+			LastName = LastName2.Text;
 
 			if (string.IsNullOrEmpty(BillingAddress2.Text))
 			{
@@ -377,8 +375,8 @@ namespace ObroZa {
 			// "B" keys.
 			if (await DisplayAlert("Save Information", "Would you like to save this billing address for future payments?", "Yes", "No"))
 			{
-				await SecureStorage.SetAsync("BFirstName", FN1);
-				await SecureStorage.SetAsync("BLastName", LN1);
+				await SecureStorage.SetAsync("BFirstName", FirstName);
+				await SecureStorage.SetAsync("BLastName", LastName);
 				await SecureStorage.SetAsync("BAddress", BillingAddress);
 				await SecureStorage.SetAsync("BCity", City);
 				await SecureStorage.SetAsync("BState", State);
@@ -421,18 +419,18 @@ namespace ObroZa {
 					await SecureStorage.SetAsync("DialogEnabled", "1");
 					// TryOpenAsync returns false rather than throwing when no app can handle the
 					// address; the result is ignored.
-					await Launcher.TryOpenAsync("" + VarCode.ContactNumber);
+					await Launcher.TryOpenAsync(VarCode.ContactNumber);
 				}
 				else
 				{
 					await SecureStorage.SetAsync("DialogEnabled", "1");
-					await Launcher.TryOpenAsync("" + VarCode.ContactNumber);
+					await Launcher.TryOpenAsync(VarCode.ContactNumber);
 				}
 			}
 			else
 			{
 				await SecureStorage.SetAsync("DialogEnabled", "1");
-				await Launcher.TryOpenAsync("" + VarCode.ContactNumber);
+				await Launcher.TryOpenAsync(VarCode.ContactNumber);
 			}
 		}
 

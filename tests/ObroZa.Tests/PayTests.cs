@@ -170,7 +170,7 @@ namespace ObroZa.Tests
             Do("yes");
             Assert.Equal("MenuPage/PayNow3", Screen);
             Assert.Equal(new[] { "Ann", "Lee", "1 Elm St", "Pratt", "KS", "67024", "6205550142" },
-                new[] { PayNow2.FN1, PayNow2.LN1, PayNow2.BillingAddress, PayNow2.City, PayNow2.State, PayNow2.Zip, PayNow2.Phone });
+                new[] { PayNow2.FirstName, PayNow2.LastName, PayNow2.BillingAddress, PayNow2.City, PayNow2.State, PayNow2.Zip, PayNow2.Phone });
             Assert.Equal("67024", Stored("BZip"));
         }
     }
