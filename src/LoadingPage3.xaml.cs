@@ -24,8 +24,8 @@ namespace ObroZa
         public static string delinquentFlag;
         public StringBuilder sb;
         public static string callId;
-        public static decimal g;
-        public static decimal d;
+        public static decimal PastDueValue;
+        public static decimal BalanceValue;
         public static string timeExtensionEligibleYN;
         public static string AllowIVRCutoffPayment;
         public static string cutoffListYN;
@@ -89,15 +89,15 @@ namespace ObroZa
             // in ATSConnection.
             string Action = await SecureStorage.GetAsync("SoapAction");
             string TestorLive = await SecureStorage.GetAsync("TestorLive");
-            //retrieves the stored session identifier
-            var Iden1 = await SecureStorage.GetAsync("Identifier0");
+            //retrieves the account chosen on PayAccounts
+            var account = await SecureStorage.GetAsync("Identifier0");
 
             switch (Action)
             {
                 // Slot 1 carries the stored identifier, slot 12 the action name and slot 13 the
                 // test or live choice. Unused slots are sent as the literal "None".
                 case "accountDetails":
-                    ATSID1 = Iden1;
+                    ATSID1 = account;
                     ATSID2 = "None";
                     ATSID3 = "None";
                     ATSID4 = "None";
@@ -222,10 +222,9 @@ namespace ObroZa
                             }
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     //Exception Messaging
-                    string ExceptionString = ex.ToString();
                     await DisplayAlert("Alert", "There was a problem processing your request. Please check your network connection and try your request again", "Ok");
                     await Navigation.PushAsync(new MenuPage(), false);
                     foreach (var p in Navigation.NavigationStack.ToList())
@@ -305,10 +304,9 @@ namespace ObroZa
                     }
                 }
             }
-            catch (XmlException xmlex)
+            catch (XmlException)
             {
                 //Exception Messaging
-                string ExceptionString = xmlex.ToString();
                 content = null;
                 await DisplayAlert("Error", "Our servers are currently under maintenance!  Please try logging into the app again in a few minutes.", "Ok");
                 await Navigation.PushAsync(new MenuPage(), false);
@@ -331,21 +329,21 @@ namespace ObroZa
                 AllowIVRCutoffPayment = disconnectFlag = disconnectFlagYN = delinquentFlag = cutoffListYN = Balance = PastDueAmount = TotalAmount = null;
                 DueDate = LastPayment = PaymentDate = CODate = IsPrepaid = isPrepaidYN = PrepaidBalance = prepaidBalanceDEC = timeExtensionEligibleYN = null;
                 LastFourOfssn = minPrepayPaymentAmountDEC = cutOffAmountDEC = reconnectFeeDEC = reconnectTotalFeeDEC = echecksYN = null;
-                d = g = 0;
+                BalanceValue = PastDueValue = 0;
                 while (reader.Read())
                 {
                     if (reader.Name.Equals("AllowIVRCutoffPayment"))
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            AllowIVRCutoffPayment = reader.ReadString().ToString();
+                            AllowIVRCutoffPayment = reader.ReadString();
                         }
                     }
                     if (reader.Name.Equals("disconnectFlag"))
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            disconnectFlag = reader.ReadString().ToString();
+                            disconnectFlag = reader.ReadString();
                             disconnectFlagYN = disconnectFlag;
                         }
                     }
@@ -353,14 +351,14 @@ namespace ObroZa
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            delinquentFlag = reader.ReadString().ToString();
+                            delinquentFlag = reader.ReadString();
                         }
                     }
                     if (reader.Name.Equals("cutoffListFlag"))
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            cutoffListYN = reader.ReadString().ToString();
+                            cutoffListYN = reader.ReadString();
                         }
                     }
                     if (reader.Name.Equals("balance"))
@@ -370,33 +368,31 @@ namespace ObroZa
                             // NumberStyles.Currency parses with US settings, so a symbol and group
                             // separators such as "$1,234.50" are accepted. A FormatException here
                             // goes to the same handler as an XmlException.
-                            d = decimal.Parse(reader.ReadString().ToString(), NumberStyles.Currency, usAmounts);
-                            Balance = String.Format(usAmounts, "{0:0.00}", d);
+                            BalanceValue = decimal.Parse(reader.ReadString(), NumberStyles.Currency, usAmounts);
+                            Balance = String.Format(usAmounts, "{0:0.00}", BalanceValue);
                         }
                     }
                     if (reader.Name.Equals("pastDueAmount"))
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            // TotalAmount is settled here, using d from the balance element read
-                            // earlier in the same loop, so balance must come before pastDueAmount
-                            // in the response; otherwise d is still 0. Example: balance 120.50 and
-                            // past due 120.50 give 120.50; balance 0.00 and past due 35.00 give
-                            // 35.00; balance 80.00 and past due 20.00 give 80.00.
-                            g = decimal.Parse(reader.ReadString().ToString(), NumberStyles.Currency, usAmounts);
-                            PastDueAmount = String.Format(usAmounts, "{0:0.00}", g);
+                            // TotalAmount is settled here, using BalanceValue from the balance
+                            // element read earlier in the same loop, so balance must come before
+                            // pastDueAmount in the response; otherwise BalanceValue is still 0.
+                            // Example: balance 120.50 and past due 120.50 give 120.50; balance 0.00
+                            // and past due 35.00 give 35.00; balance 80.00 and past due 20.00 give
+                            // 80.00.
+                            PastDueValue = decimal.Parse(reader.ReadString(), NumberStyles.Currency, usAmounts);
+                            PastDueAmount = String.Format(usAmounts, "{0:0.00}", PastDueValue);
 
                             //set the TotalAmount variable to the correct amount in case the amount info is only provided in one of the pastDueAmount or Balance values
-                            var dBal = d;
-                            var gPDA = g;
-                            if (dBal == gPDA)
+                            if (BalanceValue == PastDueValue)
                             {
-                                var S = gPDA;
-                                TotalAmount = S.ToString("0.00", usAmounts);
+                                TotalAmount = PastDueValue.ToString("0.00", usAmounts);
                             }
                             else if (Balance == "0.00" && PastDueAmount != "0.00")
                             {
-                                TotalAmount = gPDA.ToString("0.00", usAmounts);
+                                TotalAmount = PastDueValue.ToString("0.00", usAmounts);
                             }
                             else
                             {
@@ -408,7 +404,7 @@ namespace ObroZa
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            DueDate = reader.ReadString().ToString();
+                            DueDate = reader.ReadString();
                             DueDate = dateFormatter(DueDate);
                         }
                     }
@@ -416,14 +412,14 @@ namespace ObroZa
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            LastPayment = decimal.Parse(reader.ReadString().ToString(), NumberStyles.Currency, usAmounts).ToString("0.00", usAmounts);
+                            LastPayment = decimal.Parse(reader.ReadString(), NumberStyles.Currency, usAmounts).ToString("0.00", usAmounts);
                         }
                     }
                     if (reader.Name.Equals("lastPaymentDate"))
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            PaymentDate = reader.ReadString().ToString();
+                            PaymentDate = reader.ReadString();
                             PaymentDate = dateFormatter(PaymentDate);
                         }
                     }
@@ -431,7 +427,7 @@ namespace ObroZa
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            CODate = reader.ReadString().ToString();
+                            CODate = reader.ReadString();
                             CODate = dateFormatter(CODate);
                         }
                     }
@@ -439,7 +435,7 @@ namespace ObroZa
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            IsPrepaid = reader.ReadString().ToString();
+                            IsPrepaid = reader.ReadString();
                             isPrepaidYN = IsPrepaid;
                         }
                     }
@@ -447,7 +443,7 @@ namespace ObroZa
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            PrepaidBalance = decimal.Parse(reader.ReadString().ToString(), NumberStyles.Currency, usAmounts).ToString("0.00", usAmounts);
+                            PrepaidBalance = decimal.Parse(reader.ReadString(), NumberStyles.Currency, usAmounts).ToString("0.00", usAmounts);
                             prepaidBalanceDEC = PrepaidBalance;
                             // This replaces the total only when isPrepaidYN was read before this
                             // element; with the opposite order IsPrepaid is still empty.
@@ -461,49 +457,49 @@ namespace ObroZa
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            timeExtensionEligibleYN = reader.ReadString().ToString();
+                            timeExtensionEligibleYN = reader.ReadString();
                         }
                     }
                     if ((reader.Name.Equals("ssn")))
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            LastFourOfssn = reader.ReadString().ToString();
+                            LastFourOfssn = reader.ReadString();
                         }
                     }
                     if ((reader.Name.Equals("minPrepayPaymentAmount")))
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            minPrepayPaymentAmountDEC = reader.ReadString().ToString();
+                            minPrepayPaymentAmountDEC = reader.ReadString();
                         }
                     }
                     if ((reader.Name.Equals("CutoffAmount")))
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            cutOffAmountDEC = reader.ReadString().ToString();
+                            cutOffAmountDEC = reader.ReadString();
                         }
                     }
                     if ((reader.Name.Equals("reconnectFee")))
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            reconnectFeeDEC = reader.ReadString().ToString();
+                            reconnectFeeDEC = reader.ReadString();
                         }
                     }
                     if ((reader.Name.Equals("reconnectTotal")))
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            reconnectTotalFeeDEC = reader.ReadString().ToString();
+                            reconnectTotalFeeDEC = reader.ReadString();
                         }
                     }
                     if ((reader.Name.Equals("NoMoreChecks")))
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            echecksYN = reader.ReadString().ToString();
+                            echecksYN = reader.ReadString();
                         }
                     }
                     if (reader.EOF)
@@ -590,7 +586,6 @@ namespace ObroZa
             catch (Exception xmlex) when (xmlex is XmlException || xmlex is FormatException)
             {
                 //Exception Messaging
-                string ExceptionString = xmlex.ToString();
                 content = null;
                 await DisplayAlert("Alert", "There was a problem processing your request. Please check your network connection and try your request again", "Ok");
                 await Navigation.PushAsync(new MenuPage(), false);
