@@ -24,9 +24,6 @@ namespace ObroZa
             Task<bool> LaunchApp(String uri);
         }
 
-        /// <summary>
-        /// A member named l, kept as is.
-        /// </summary>
         public string l;
 
         public string appid { get; set; }
@@ -49,9 +46,9 @@ namespace ObroZa
         public static string Answer { get; set; }
         public static string secretAnswerId { get; set; }
 
-        public static string Status1 { get; set; }
+        public static string Status { get; set; }
 
-        public static string StatusMsg1 { get; set; }
+        public static string StatusMsg { get; set; }
 
         public string EmailAddress { get; set; }
 
@@ -125,12 +122,12 @@ namespace ObroZa
 
         private async void RegisterOAUserReturn()
         {
-            Status1 = await SecureStorage.GetAsync("Status");
-            StatusMsg1 = await SecureStorage.GetAsync("StatusMsg");
+            Status = await SecureStorage.GetAsync("Status");
+            StatusMsg = await SecureStorage.GetAsync("StatusMsg");
 
             // A missing or empty status counts as a failure. Any other value except "Failed"
             // counts as success, even one the app does not recognise.
-            if (Status1 == "Failed" || string.IsNullOrEmpty(Status1))
+            if (Status == "Failed" || string.IsNullOrEmpty(Status))
             {
                 popupActivityView.IsVisible = false;
                 activityIndicator.IsVisible = false;
@@ -143,11 +140,11 @@ namespace ObroZa
                 
                 // The static status fields are cleared so a later sign-up on a new page does not
                 // see this result.
-                Status1 = null;
-                StatusMsg1 = null;
+                Status = null;
+                StatusMsg = null;
 
             }
-            else if (Status1 != "Failed")
+            else if (Status != "Failed")
             {
                 popupActivityView.IsVisible = false;
                 activityIndicator.IsVisible = false;
@@ -155,8 +152,8 @@ namespace ObroZa
                 await Navigation.PushAsync(new MainPage(), false);
                 foreach (Page page in Navigation.NavigationStack.ToList())
                     Navigation.RemovePage(page);
-                Status1 = null;
-                StatusMsg1 = null;
+                Status = null;
+                StatusMsg = null;
 
 
             }
@@ -168,8 +165,8 @@ namespace ObroZa
                 await Navigation.PushAsync(new MainPage(), false);
                 foreach (Page page in Navigation.NavigationStack.ToList())
                     Navigation.RemovePage(page);
-                Status1 = null;
-                StatusMsg1 = null;
+                Status = null;
+                StatusMsg = null;
             }
         }
 
@@ -178,13 +175,13 @@ namespace ObroZa
             string Action = await SecureStorage.GetAsync("SoapAction");
             string TestOrLive = await SecureStorage.GetAsync("TestorLive");
 
-            if(SignUpTwo.EmailNumber.Contains("&"))
+            if(SignUpTwo.UserEmail.Contains("&"))
             {
-                EmailAddress = SignUpTwo.EmailNumber.Replace("&", "&amp;");
+                EmailAddress = SignUpTwo.UserEmail.Replace("&", "&amp;");
             }
             else
             {
-                EmailAddress = SignUpTwo.EmailNumber;
+                EmailAddress = SignUpTwo.UserEmail;
             }
 
 
@@ -200,11 +197,11 @@ namespace ObroZa
                 ATSID1 = SignUpOne.AccountNumber;
                 ATSID2 = SignUpOne.VerificationNumber;
                 // The typed answer is sent as entered, with no trimming.
-                ATSID3 = Secret.Text.ToString();
+                ATSID3 = Secret.Text;
                 ATSID4 = secretAnswerId;
                 // The escaped form of the email is sent, not the raw value from SignUpTwo.
                 ATSID5 = EmailAddress;
-                ATSID6 = SignUpTwo.PasswordNumber;
+                ATSID6 = SignUpTwo.UserPassword;
 
                 // The unused slots are sent as "None" so the payload always carries all thirteen
                 // keys.
@@ -292,9 +289,8 @@ namespace ObroZa
                         content = null;
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    ex.ToString();
                     popupActivityView.IsVisible = false;
                     activityIndicator.IsVisible = false;
                     await DisplayAlert("Alert", "There was a problem processing your request. Please check your network connection and try your request again", "Ok");
@@ -340,9 +336,8 @@ namespace ObroZa
                 content = null;
                 RegisterOAUserReturn();
             }
-            catch (XmlException ex)
+            catch (XmlException)
             {
-                ex = null;
                 // A reply that is not well-formed XML is recorded as "Failed", so the user sees
                 // the failure message rather than a stale status.
                 await SecureStorage.SetAsync("Status", "Failed");
@@ -361,7 +356,7 @@ namespace ObroZa
         {
             // The flag is stored as "1" before the dialer is opened.
             await SecureStorage.SetAsync("DialogEnabled", "1");
-            await Launcher.TryOpenAsync(Helpers.VarCode.ContactNumber.ToString());
+            await Launcher.TryOpenAsync(Helpers.VarCode.ContactNumber);
         }
         private async void OnHome(object sender, EventArgs e)
         {
@@ -371,7 +366,7 @@ namespace ObroZa
         }
 
 
-        private void bfr(object sender, EventArgs args)
+        private void OnPickerSelectedIndexChanged(object sender, EventArgs args)
         {
             // Event handler for selection changed
             Question = Picker.Items[Picker.SelectedIndex];

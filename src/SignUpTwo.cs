@@ -22,9 +22,9 @@ namespace ObroZa
         /// These statics outlive the page, so a later sign-up step can read what was typed here
         /// after this page is gone.
         /// </summary>
-        public static string EmailNumber { get; set; }
-        public static string PasswordNumber { get; set; }
-        public static string ConfirmNumber { get; set; }
+        public static string UserEmail { get; set; }
+        public static string UserPassword { get; set; }
+        public static string ConfirmPassword { get; set; }
         public SignUpTwo()
         {
             InitializeComponent();
@@ -39,19 +39,18 @@ namespace ObroZa
         async void OnNext(object sender, EventArgs e)
         {
             
-            EmailNumber = Email.Text;
-            PasswordNumber = Password.Text;
-            ConfirmNumber = Confirm.Text;
+            UserEmail = Email.Text;
+            UserPassword = Password.Text;
+            ConfirmPassword = Confirm.Text;
             // A null or empty email is rejected; a malformed address still passes this check.
-            if (!string.IsNullOrEmpty(EmailNumber))
+            if (!string.IsNullOrEmpty(UserEmail))
             {
-                // Both values must be non-null and equal; a null confirmation never matches
-                // because the conditional access yields null.
-                if (PasswordNumber != null && PasswordNumber.ToString() == ConfirmNumber?.ToString())
+                // Both values must be non-null and equal, so a null confirmation never matches.
+                if (UserPassword != null && UserPassword == ConfirmPassword)
                 {
                     // Any password holding "&" stops here and never reaches the next step, even
                     // when both entries match.
-                    if (PasswordNumber.Contains("&"))
+                    if (UserPassword.Contains("&"))
                     {
                         await DisplayAlert("AlertMessage", "Our app does not support the & symbol at this time.  Please update your password accordingly.", "Ok");
                     }
@@ -103,7 +102,7 @@ namespace ObroZa
             // The flag is written before the dialer opens, so it is already set when the app
             // resumes.
             await SecureStorage.SetAsync("DialogEnabled", "1");
-            await Launcher.TryOpenAsync($"{VarCode.ContactNumber}");
+            await Launcher.TryOpenAsync(VarCode.ContactNumber);
 
         }
         async void OnHome(object sender, EventArgs e)
