@@ -43,13 +43,13 @@ namespace ObroZa
                     // The flag is stored before the dialler is launched, so it is set even when
                     // TryOpenAsync returns false.
                     await SecureStorage.SetAsync("DialogEnabled", "1");
-                    await Launcher.TryOpenAsync(VarCode.ContactNumber.ToString());
+                    await Launcher.TryOpenAsync(VarCode.ContactNumber);
 
                 }
                 else
                 {
                     await SecureStorage.SetAsync("DialogEnabled", "1");
-                    await Launcher.TryOpenAsync(VarCode.ContactNumber.ToString());
+                    await Launcher.TryOpenAsync(VarCode.ContactNumber);
                 }
 
 
@@ -57,7 +57,7 @@ namespace ObroZa
             else
             {
                 await SecureStorage.SetAsync("DialogEnabled", "1");
-                await Launcher.TryOpenAsync(VarCode.ContactNumber.ToString());
+                await Launcher.TryOpenAsync(VarCode.ContactNumber);
             }
 
 

@@ -465,20 +465,20 @@ namespace ObroZa
                     await SecureStorage.SetAsync("DialogEnabled", "1");
                     // TryOpenAsync returns false when no app can handle the value, and that result
                     // is not checked here.
-                    await Launcher.TryOpenAsync(VarCode.ContactNumber.ToString());
+                    await Launcher.TryOpenAsync(VarCode.ContactNumber);
 
                 }
                 else
                 {
 
                     await SecureStorage.SetAsync("DialogEnabled", "1");
-                    await Launcher.TryOpenAsync(VarCode.ContactNumber.ToString());
+                    await Launcher.TryOpenAsync(VarCode.ContactNumber);
                 }
             }
             else
             {
                 await SecureStorage.SetAsync("DialogEnabled", "1");
-                await Launcher.TryOpenAsync(VarCode.ContactNumber.ToString());
+                await Launcher.TryOpenAsync(VarCode.ContactNumber);
 
             }
 

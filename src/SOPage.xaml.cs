@@ -173,18 +173,18 @@ namespace ObroZa
                 if (Now > Start && Now < End)
                 {
                     await SecureStorage.SetAsync("DialogEnabled", "1");
-                    await Launcher.TryOpenAsync(VarCode.ContactNumber.ToString());
+                    await Launcher.TryOpenAsync(VarCode.ContactNumber);
                 }
                 else
                 {
                     await SecureStorage.SetAsync("DialogEnabled", "1");
-                    await Launcher.TryOpenAsync(VarCode.ContactNumber.ToString());
+                    await Launcher.TryOpenAsync(VarCode.ContactNumber);
                 }
             }
             else
             {
                 await SecureStorage.SetAsync("DialogEnabled", "1");
-                await Launcher.TryOpenAsync(VarCode.ContactNumber.ToString());
+                await Launcher.TryOpenAsync(VarCode.ContactNumber);
             }
         }
 
@@ -205,7 +205,7 @@ namespace ObroZa
         /// soNo being non-null is the only sign of success. It is set only when a soNo element is
         /// found; otherwise it keeps its earlier value or is set to null by the XmlException path.
         /// </summary>
-        async void OutageReturn()
+        async void CreateServiceOrderReturn()
         {
             if (soNo != null)
             {
@@ -310,8 +310,8 @@ namespace ObroZa
 
                     if (Action == "createServiceOrder")
                     {
-                        // Runs synchronously and starts OutageReturn, which shows the result and
-                        // resets navigation.
+                        // Runs synchronously and starts CreateServiceOrderReturn, which shows the
+                        // result and resets navigation.
                         CallcreateServiceOrder(content);
                     }
                     else
@@ -332,9 +332,8 @@ namespace ObroZa
 
                     httpClient.Dispose();
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    var i = e.ToString();
                     popupActivityView.IsVisible = false;
                     activityIndicator.IsVisible = false;
 
@@ -376,13 +375,13 @@ namespace ObroZa
                         break;
                 }
                 content = null;
-                OutageReturn();
+                CreateServiceOrderReturn();
             }
             catch (XmlException)
             {
                 content = null;
                 soNo = null;
-                OutageReturn();
+                CreateServiceOrderReturn();
             }
         }
 

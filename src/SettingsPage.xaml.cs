@@ -86,7 +86,6 @@ namespace ObroZa
         /// </summary>
         async void Handle_OnChanged(object sender, ToggledEventArgs e)
             {
-                var identifier = await SecureStorage.GetAsync("Identifier0");
                 if (e.Value)
                 {
                     var identifier1 = await SecureStorage.GetAsync("Identifier0");
@@ -216,9 +215,8 @@ namespace ObroZa
 
                     httpClient.Dispose();
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    var i = e.ToString();
                     if (paperlessBefore != null)
                     {
                         Application.Current.Properties["Paperless" + ATSID1] = paperlessBefore;
@@ -301,18 +299,18 @@ namespace ObroZa
                 if (Now > Start && Now < End)
                 {
                     await SecureStorage.SetAsync("DialogEnabled", "1");
-                    await Launcher.TryOpenAsync(VarCode.ContactNumber.ToString());
+                    await Launcher.TryOpenAsync(VarCode.ContactNumber);
                 }
                 else
                 {
                     await SecureStorage.SetAsync("DialogEnabled", "1");
-                    await Launcher.TryOpenAsync(VarCode.ContactNumber.ToString());
+                    await Launcher.TryOpenAsync(VarCode.ContactNumber);
                 }
             }
             else
             {
                 await SecureStorage.SetAsync("DialogEnabled", "1");
-                await Launcher.TryOpenAsync(VarCode.ContactNumber.ToString());
+                await Launcher.TryOpenAsync(VarCode.ContactNumber);
             }
         }
 
