@@ -173,10 +173,6 @@ namespace ObroZa
         async void OnCancel()
         {
             string TestorLive = await SecureStorage.GetAsync("TestorLive");
-            string Type = await SecureStorage.GetAsync("Identifier0");
-            // With a missing "Identifier0" key, Type is null and the concatenation yields just
-            // "Topic2".
-            string topic = "Topic2" + Type;
             if (TestorLive == "test")
             {
                 Plugin.FirebasePushNotification.CrossFirebasePushNotification.Current.Unsubscribe("energy");
