@@ -85,18 +85,18 @@ namespace ObroZa
                 if ((now > start) && (now < end))
                 {
                     await SecureStorage.SetAsync("DialogEnabled", "1");
-                    await Launcher.TryOpenAsync($"{VarCode.ContactNumber}");
+                    await Launcher.TryOpenAsync(VarCode.ContactNumber);
                 }
                 else
                 {
                     await SecureStorage.SetAsync("DialogEnabled", "1");
-                    await Launcher.TryOpenAsync($"{VarCode.ContactNumber}");
+                    await Launcher.TryOpenAsync(VarCode.ContactNumber);
                 }
             }
             else
             {
                 await SecureStorage.SetAsync("DialogEnabled", "1");
-                await Launcher.TryOpenAsync($"{VarCode.ContactNumber}");
+                await Launcher.TryOpenAsync(VarCode.ContactNumber);
             }
         }
 

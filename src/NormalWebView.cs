@@ -83,13 +83,13 @@ namespace ObroZa
                 if ((nowTime > startTime) && (nowTime < endTime))
                 {
                     await SecureStorage.SetAsync("DialogEnabled", "1");
-                    await Launcher.TryOpenAsync($"{VarCode.ContactNumber}");
+                    await Launcher.TryOpenAsync(VarCode.ContactNumber);
                 }
                 else
                 {
                     
                     await SecureStorage.SetAsync("DialogEnabled", "1");
-                    await Launcher.TryOpenAsync($"{VarCode.ContactNumber}");
+                    await Launcher.TryOpenAsync(VarCode.ContactNumber);
                 }
 
 
@@ -98,7 +98,7 @@ namespace ObroZa
             {
                 
                 await SecureStorage.SetAsync("DialogEnabled", "1");
-                await Launcher.TryOpenAsync($"{VarCode.ContactNumber}");
+                await Launcher.TryOpenAsync(VarCode.ContactNumber);
             }
            
 

@@ -27,7 +27,7 @@ namespace ObroZa
             {
                 // The account is saved before pushing ReportOutage, so it is already stored when
                 // that page opens.
-                await Xamarin.Essentials.SecureStorage.SetAsync("Identifier0", (e.SelectedItem as OutageItem).AccountNumber.ToString());
+                await Xamarin.Essentials.SecureStorage.SetAsync("Identifier0", (e.SelectedItem as OutageItem).AccountNumber);
                 await this.Navigation.PushAsync(new ReportOutage(), false);
                 ((ListView)sender).SelectedItem = null;
             }

@@ -20,13 +20,13 @@ namespace ObroZa
             // those lists must stay the same order and at least as long as accounts.
             for (int i = 0; i <= LoadingPage1.accounts.Count - 1; i++)
             {
-                foreach (var color in LoadingPage1.OutageList)
+                foreach (var outageAccount in LoadingPage1.OutageList)
                 {
-                    if (color == LoadingPage1.accounts[i])
+                    if (outageAccount == LoadingPage1.accounts[i])
                     {
                         // Status holds the phone number at i. A "\r\n" separates each label from
                         // its value, for example "Meter Number\r\n42".
-                        News.Add(new OutageItem { Status = LoadingPage1.completePhoneNumberList[i].ToString(),  AccountType = "Account Type" + "\r\n" + LoadingPage1.accountTypeList[i].ToString(), Meter = "Meter Number" + "\r\n" + LoadingPage1.meterNumberList[i].ToString(), AccountNumber = LoadingPage1.accounts[i].ToString(), AccountAddress = LoadingPage1.completeAddressList[i].ToString(), ServiceType = LoadingPage1.servicetypeList[i].ToString() });
+                        News.Add(new OutageItem { Status = LoadingPage1.completePhoneNumberList[i],  AccountType = "Account Type" + "\r\n" + LoadingPage1.accountTypeList[i], Meter = "Meter Number" + "\r\n" + LoadingPage1.meterNumberList[i], AccountNumber = LoadingPage1.accounts[i], AccountAddress = LoadingPage1.completeAddressList[i], ServiceType = LoadingPage1.servicetypeList[i] });
                     }
 
                 }

@@ -18,7 +18,7 @@ namespace ObroZa
             // Clearing the selection below raises this event again with a null item, so returning
             // here stops that second call from storing or navigating.
             if (e.SelectedItem == null) { return; }
-            await SecureStorage.SetAsync("Identifier0", (e.SelectedItem as PayItem).AccountNumber.ToString());
+            await SecureStorage.SetAsync("Identifier0", (e.SelectedItem as PayItem).AccountNumber);
             await Navigation.PushAsync(new LoadingPage3(), false);
             ((ListView)sender).SelectedItem = null;
 

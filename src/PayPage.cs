@@ -29,13 +29,13 @@ namespace ObroZa
 
                 News.Add(new PayItem
                 {
-                    Status = $"{LoadingPage1.completePhoneNumberList[i]}",
-                    AccountType = "Account Type\r\n" + $"{LoadingPage1.accountTypeList[i]}",
-                    Meter = "Meter Number\r\n" + $"{LoadingPage1.meterNumberList[i]}",
+                    Status = LoadingPage1.completePhoneNumberList[i],
+                    AccountType = "Account Type\r\n" + LoadingPage1.accountTypeList[i],
+                    Meter = "Meter Number\r\n" + LoadingPage1.meterNumberList[i],
 
-                    AccountNumber = $"{LoadingPage1.accounts[i]}",
-                    AccountAddress = $"{LoadingPage1.completeAddressList[i]}",
-                    ServiceType = $"{LoadingPage1.servicetypeList[i]}"
+                    AccountNumber = LoadingPage1.accounts[i],
+                    AccountAddress = LoadingPage1.completeAddressList[i],
+                    ServiceType = LoadingPage1.servicetypeList[i]
                 });
 
 
