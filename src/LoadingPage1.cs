@@ -46,8 +46,8 @@ namespace ObroZa
         private string tempBillZip;
 
         //global variables
-        public string temp1 = " ";
-        public string temp2 = " ";
+        public string emptyField = " ";
+        public string missingField = " ";
 
         private string FireID1;
         private string FireID2;
@@ -225,11 +225,9 @@ namespace ObroZa
                 // restored with DateTime.FromBinary.
                 long LastLoad = DateTime.Now.ToBinary();
                 await SecureStorage.SetAsync("LastLoad", (LastLoad.ToString()));
-                string Account1;
                 // accounts is non-empty in this branch, so index 0 exists; it is the first active
                 // account in response order.
-                Account1 = accounts[(0)].ToString();
-                await SecureStorage.SetAsync("Identifier0", (Account1));
+                await SecureStorage.SetAsync("Identifier0", accounts[0]);
                 // When JustMessages is 0, the utility list and settings are loaded first and that
                 // step then chains on to Messaging. Otherwise the settings are skipped and only
                 // messages are fetched.
@@ -390,9 +388,8 @@ namespace ObroZa
                             break;
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    ex.ToString();
                     SecureStorage.Remove("RememberMe");
                     await DisplayAlert("Alert", "There was a problem processing your request. Please check your network connection and try your request again", "Ok");
                     await Navigation.PushAsync(new MainPage(), false);
@@ -485,17 +482,15 @@ namespace ObroZa
             {
             
 
-                var x = JObject.Parse(content);
-                  if (x.Count > 0)
+                var messages = JObject.Parse(content);
+                  if (messages.Count > 0)
                   {
                       // iterate through each element in the object
-                      foreach (var prop in x)
+                      foreach (var prop in messages)
                       {
-                          string y = prop.Key;
                           // For an object or array, ToString returns its JSON text, so dict values
                           // can hold nested JSON that the reader must parse.
-                          string z = prop.Value.ToString();
-                          dict.Add(y, z);
+                          dict.Add(prop.Key, prop.Value.ToString());
                       }
 
                   }
@@ -622,9 +617,8 @@ namespace ObroZa
                             break;
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    ex.ToString();
                     SecureStorage.Remove("RememberMe");
                     await DisplayAlert("Alert", "There was a problem processing your request. Please check your network connection and try your request again", "Ok");
                     await Navigation.PushAsync(new MainPage(), false);
@@ -720,16 +714,16 @@ namespace ObroZa
                                 // substitution, because it defines the record count the other
                                 // lists are padded to.
                                 tempAccounts = xreader.ReadElementContentAsString();
-                                tempaccounts.Add(tempAccounts?.ToString());
+                                tempaccounts.Add(tempAccounts);
                                 break;
                             case ("firstName"):
                                 tempFirstName = xreader.ReadElementContentAsString();
                                 if (tempFirstName == "" || tempFirstName == null)
                                 {
-                                    // A blank value is stored as temp1 (" ") rather than "", so
+                                    // A blank value is stored as emptyField (" ") rather than "", so
                                     // later string joins and the outage check see a single space
                                     // for a missing field.
-                                    tempfirstName.Add(temp1?.ToString());
+                                    tempfirstName.Add(emptyField);
                                 }
                                 else
                                 {
@@ -738,11 +732,11 @@ namespace ObroZa
                                     if (tempFirstName.Contains("&"))
                                     {
                                         string theData = tempFirstName.Replace("&", " ");
-                                        tempfirstName.Add(theData?.ToString());
+                                        tempfirstName.Add(theData);
                                     }
                                     else
                                     {
-                                        tempfirstName.Add(tempFirstName?.ToString());
+                                        tempfirstName.Add(tempFirstName);
                                     }
                                 }
                                 break;
@@ -750,18 +744,18 @@ namespace ObroZa
                                 tempLastName = xreader.ReadElementContentAsString();
                                 if (tempLastName == "" || tempLastName == null)
                                 {
-                                    templastName.Add(temp1?.ToString());
+                                    templastName.Add(emptyField);
                                 }
                                 else
                                 {
                                     if (tempLastName.Contains("&"))
                                     {
                                         string theData = tempLastName.Replace("&", " ");
-                                        templastName.Add(theData?.ToString());
+                                        templastName.Add(theData);
                                     }
                                     else
                                     {
-                                        templastName.Add(tempLastName?.ToString());
+                                        templastName.Add(tempLastName);
                                     }
                                 }
                                 break;
@@ -769,73 +763,73 @@ namespace ObroZa
                                 tempAccountType = xreader.ReadElementContentAsString();
                                 if (tempAccountType == "" || tempAccountType == null)
                                 {
-                                    tempaccountType.Add(temp1?.ToString());
+                                    tempaccountType.Add(emptyField);
                                 }
                                 else
                                 {
-                                    tempaccountType.Add(tempAccountType?.ToString());
+                                    tempaccountType.Add(tempAccountType);
                                 }
                                 break;
                             case ("accountStatus"):
                                 accountStatusItem = xreader.ReadElementContentAsString();
                                 if (accountStatusItem == "" || accountStatusItem == null)
                                 {
-                                    accountStatusList.Add(temp1?.ToString());
+                                    accountStatusList.Add(emptyField);
                                 }
                                 else
                                 {
-                                    accountStatusList.Add(accountStatusItem?.ToString());
+                                    accountStatusList.Add(accountStatusItem);
                                 }
                                 break;
                             case ("homeAreaCode"):
                                 tempHomeAreaCode = xreader.ReadElementContentAsString();
                                 if (tempHomeAreaCode == "" || tempHomeAreaCode == null)
                                 {
-                                    temphomeAreaCode.Add(temp1?.ToString());
+                                    temphomeAreaCode.Add(emptyField);
                                 }
                                 else
                                 {
-                                    temphomeAreaCode.Add(tempHomeAreaCode?.ToString());
+                                    temphomeAreaCode.Add(tempHomeAreaCode);
                                 }
                                 break;
                             case ("homePhone"):
                                 tempHomePhone = xreader.ReadElementContentAsString();
                                 if (tempHomePhone == "" || tempHomePhone == null)
                                 {
-                                    temphomePhone.Add(temp1?.ToString());
+                                    temphomePhone.Add(emptyField);
                                 }
                                 else
                                 {
-                                    temphomePhone.Add(tempHomePhone?.ToString());
+                                    temphomePhone.Add(tempHomePhone);
                                 }
                                 break;
                             case ("billStreetNumber"):
                                 tempBillStreetNumber = xreader.ReadElementContentAsString();
                                 if (tempBillStreetNumber == "" || tempBillStreetNumber == null)
                                 {
-                                    tempbillStreetNumber.Add(temp1?.ToString());
+                                    tempbillStreetNumber.Add(emptyField);
                                 }
                                 else
                                 {
-                                    tempbillStreetNumber.Add(tempBillStreetNumber?.ToString());
+                                    tempbillStreetNumber.Add(tempBillStreetNumber);
                                 }
                                 break;
                             case ("billStreetName"):
                                 tempBillStreetName = xreader.ReadElementContentAsString();
                                 if (tempBillStreetName == "" || tempBillStreetName == null)
                                 {
-                                    tempbillStreetName.Add(temp1?.ToString());
+                                    tempbillStreetName.Add(emptyField);
                                 }
                                 else
                                 {
                                     if (tempBillStreetName.Contains("&"))
                                     {
                                         string theData = tempBillStreetName.Replace("&", " ");
-                                        tempbillStreetName.Add(theData?.ToString());
+                                        tempbillStreetName.Add(theData);
                                     }
                                     else
                                     {
-                                        tempbillStreetName.Add(tempBillStreetName?.ToString());
+                                        tempbillStreetName.Add(tempBillStreetName);
                                     }
                                 }
                                 break;
@@ -843,18 +837,18 @@ namespace ObroZa
                                 tempBillStreetType = xreader.ReadElementContentAsString();
                                 if (tempBillStreetType == "" || tempBillStreetType == null)
                                 {
-                                    tempbillStreetType.Add(temp1?.ToString());
+                                    tempbillStreetType.Add(emptyField);
                                 }
                                 else
                                 {
                                     if (tempBillStreetType.Contains("&"))
                                     {
                                         string theData = tempBillStreetType.Replace("&", " ");
-                                        tempbillStreetType.Add(theData?.ToString());
+                                        tempbillStreetType.Add(theData);
                                     }
                                     else
                                     {
-                                        tempbillStreetType.Add(tempBillStreetType?.ToString());
+                                        tempbillStreetType.Add(tempBillStreetType);
                                     }
                                 }
                                 break;
@@ -862,62 +856,62 @@ namespace ObroZa
                             tempBillCity = xreader.ReadElementContentAsString();
                             if (tempBillCity == "" || tempBillCity == null)
                             {
-                                tempbillCity.Add(temp1?.ToString());
+                                tempbillCity.Add(emptyField);
                             }
                             else
                             {
-                                tempbillCity.Add(tempBillCity?.ToString());
+                                tempbillCity.Add(tempBillCity);
                             }
                             break;
                             case ("billState"):
                                 tempBillState = xreader.ReadElementContentAsString();
                                 if (tempBillState == "" || tempBillState == null)
                                 {
-                                    tempbillState.Add(temp1?.ToString());
+                                    tempbillState.Add(emptyField);
                                 }
                                 else
                                 {
-                                    tempbillState.Add(tempBillState?.ToString());
+                                    tempbillState.Add(tempBillState);
                                 }
                                 break;
                             case ("billZip"):
                                 tempBillZip = xreader.ReadElementContentAsString();
                                 if (tempBillZip == "" || tempBillZip == null)
                                 {
-                                    tempbillZip.Add(temp1?.ToString());
+                                    tempbillZip.Add(emptyField);
                                 }
                                 else
                                 {
-                                    tempbillZip.Add(tempBillZip?.ToString());
+                                    tempbillZip.Add(tempBillZip);
                                 }
                                 break;
                             case ("svcStreetNumber"):
                                 tempSvcStreetNumber = xreader.ReadElementContentAsString();
                                 if (tempSvcStreetNumber == "" || tempSvcStreetNumber == null)
                                 {
-                                    tempsvcStreetNumber.Add(temp1?.ToString());
+                                    tempsvcStreetNumber.Add(emptyField);
                                 }
                                 else
                                 {
-                                    tempsvcStreetNumber.Add(tempSvcStreetNumber?.ToString());
+                                    tempsvcStreetNumber.Add(tempSvcStreetNumber);
                                 }
                                 break;
                             case ("svcStreetName"):
                                 tempSvcStreetName = xreader.ReadElementContentAsString();
                                 if (tempSvcStreetName == "" || tempSvcStreetName == null)
                                 {
-                                    tempsvcStreetName.Add(temp1?.ToString());
+                                    tempsvcStreetName.Add(emptyField);
                                 }
                                 else
                                 {
                                     if (tempSvcStreetName.Contains("&"))
                                     {
                                         string theData = tempSvcStreetName.Replace("&", " ");
-                                        tempsvcStreetName.Add(theData?.ToString());
+                                        tempsvcStreetName.Add(theData);
                                     }
                                     else
                                     {
-                                        tempsvcStreetName.Add(tempSvcStreetName?.ToString());
+                                        tempsvcStreetName.Add(tempSvcStreetName);
                                     }
                                 }
                                 break;
@@ -925,155 +919,155 @@ namespace ObroZa
                                 tempSvcStreetType = xreader.ReadElementContentAsString();
                                 if (tempSvcStreetType == "" || tempSvcStreetType == null)
                                 {
-                                    tempsvcStreetType.Add(temp1?.ToString());
+                                    tempsvcStreetType.Add(emptyField);
                                 }
                                 else
                                 {
-                                    tempsvcStreetType.Add(tempSvcStreetType?.ToString());
+                                    tempsvcStreetType.Add(tempSvcStreetType);
                                 }
                                 break;
                             case ("svcAddressUnit"):
                                 tempSvcAddressUnit = xreader.ReadElementContentAsString();
                                 if (tempSvcAddressUnit == "" || tempSvcAddressUnit == null)
                                 {
-                                    tempsvcAddressUnit.Add(temp1?.ToString());
+                                    tempsvcAddressUnit.Add(emptyField);
                                 }
                                 else
                                 {
-                                    tempsvcAddressUnit.Add(tempSvcAddressUnit?.ToString());
+                                    tempsvcAddressUnit.Add(tempSvcAddressUnit);
                                 }
                                 break;
                             case ("meterNumber"):
                                 tempMeterNumber = xreader.ReadElementContentAsString();
                                 if (tempMeterNumber == "" || tempMeterNumber == null)
                                 {
-                                    tempmeterNumber.Add(temp1?.ToString());
+                                    tempmeterNumber.Add(emptyField);
                                 }
                                 else
                                 {
-                                    tempmeterNumber.Add(tempMeterNumber?.ToString());
+                                    tempmeterNumber.Add(tempMeterNumber);
                                 }
                                 break;
                             case ("mapNo"):
                                 tempMapNumber = xreader.ReadElementContentAsString();
                                 if (tempMapNumber == "" || tempMapNumber == null)
                                 {
-                                    tempmapNumber.Add(temp1?.ToString());
+                                    tempmapNumber.Add(emptyField);
                                 }
                                 else
                                 {
-                                    tempmapNumber.Add(tempMapNumber?.ToString());
+                                    tempmapNumber.Add(tempMapNumber);
                                 }
                                 break;
                             case ("disconnectFlag"):
                                 tempDisconnectFlag = xreader.ReadElementContentAsString();
                                 if (tempDisconnectFlag == "" || tempDisconnectFlag == null)
                                 {
-                                    tempdisconnectFlag.Add(temp1?.ToString());
+                                    tempdisconnectFlag.Add(emptyField);
                                 }
                                 else
                                 {
-                                    tempdisconnectFlag.Add(tempDisconnectFlag?.ToString());
+                                    tempdisconnectFlag.Add(tempDisconnectFlag);
                                 }
                                 break;
                             case ("servicetype"):
                                 tempServicetype = xreader.ReadElementContentAsString();
                                 if (tempServicetype == "" || tempServicetype == null)
                                 {
-                                    tempservicetype.Add(temp1?.ToString());
+                                    tempservicetype.Add(emptyField);
                                 }
                                 else
                                 {
-                                    tempservicetype.Add(tempServicetype?.ToString());
+                                    tempservicetype.Add(tempServicetype);
                                 }
                                 break;
                             case ("isPrePaidYN"):
                                 // "isPrePaidYN" is treated as the end of one account record. Any
-                                // list still shorter than tempaccounts gets temp2 appended, so
+                                // list still shorter than tempaccounts gets missingField appended, so
                                 // every list reaches the same count before the next account
                                 // begins. For example, if the second account has no homePhone
                                 // element, temphomePhone holds 1 entry while tempaccounts holds 2,
                                 // so one " " is added for it. If a new field list is added, it
                                 // needs the same padding step here.
-                                if (String.IsNullOrEmpty(tempfirstName.Count.ToString()) || tempfirstName.Count < tempaccounts.Count)
+                                if (tempfirstName.Count < tempaccounts.Count)
                                 {
-                                    tempfirstName.Add(temp2?.ToString());
+                                    tempfirstName.Add(missingField);
                                 }
-                                if (String.IsNullOrEmpty(templastName.Count.ToString()) || templastName.Count < tempaccounts.Count)
+                                if (templastName.Count < tempaccounts.Count)
                                 {
-                                    templastName.Add(temp2?.ToString());
+                                    templastName.Add(missingField);
                                 }
-                                if (String.IsNullOrEmpty(tempaccountType.Count.ToString()) || tempaccountType.Count < tempaccounts.Count)
+                                if (tempaccountType.Count < tempaccounts.Count)
                                 {
-                                    tempaccountType.Add(temp2?.ToString());
+                                    tempaccountType.Add(missingField);
                                 }
-                                if (String.IsNullOrEmpty(accountStatusList.Count.ToString()) || accountStatusList.Count < tempaccounts.Count)
+                                if (accountStatusList.Count < tempaccounts.Count)
                                 {
-                                    accountStatusList.Add(temp2?.ToString());
+                                    accountStatusList.Add(missingField);
                                 }
-                                if (String.IsNullOrEmpty(temphomeAreaCode.Count.ToString()) || temphomeAreaCode.Count < tempaccounts.Count)
+                                if (temphomeAreaCode.Count < tempaccounts.Count)
                                 {
-                                    temphomeAreaCode.Add(temp2?.ToString());
+                                    temphomeAreaCode.Add(missingField);
                                 }
-                                if (String.IsNullOrEmpty(temphomePhone.Count.ToString()) || temphomePhone.Count < tempaccounts.Count)
+                                if (temphomePhone.Count < tempaccounts.Count)
                                 {
-                                    temphomePhone.Add(temp2?.ToString());
+                                    temphomePhone.Add(missingField);
                                 }
-                                if (String.IsNullOrEmpty(tempbillStreetNumber.Count.ToString()) || tempbillStreetNumber.Count < tempaccounts.Count)
+                                if (tempbillStreetNumber.Count < tempaccounts.Count)
                                 {
-                                    tempbillStreetNumber.Add(temp2?.ToString());
+                                    tempbillStreetNumber.Add(missingField);
                                 }
-                                if (String.IsNullOrEmpty(tempbillStreetName.Count.ToString()) || tempbillStreetName.Count < tempaccounts.Count)
+                                if (tempbillStreetName.Count < tempaccounts.Count)
                                 {
-                                    tempbillStreetName.Add(temp2?.ToString());
+                                    tempbillStreetName.Add(missingField);
                                 }
-                                if (String.IsNullOrEmpty(tempbillStreetType.Count.ToString()) || tempbillStreetType.Count < tempaccounts.Count)
+                                if (tempbillStreetType.Count < tempaccounts.Count)
                                 {
-                                    tempbillStreetType.Add(temp2?.ToString());
+                                    tempbillStreetType.Add(missingField);
                                 }
-                                if (String.IsNullOrEmpty(tempbillCity.Count.ToString()) || tempbillCity.Count < tempaccounts.Count)
+                                if (tempbillCity.Count < tempaccounts.Count)
                                 {
-                                    tempbillCity.Add(temp2?.ToString());
+                                    tempbillCity.Add(missingField);
                                 }
-                                if (String.IsNullOrEmpty(tempbillState.Count.ToString()) || tempbillState.Count < tempaccounts.Count)
+                                if (tempbillState.Count < tempaccounts.Count)
                                 {
-                                    tempbillState.Add(temp2?.ToString());
+                                    tempbillState.Add(missingField);
                                 }
-                                if (String.IsNullOrEmpty(tempbillZip.Count.ToString()) || tempbillZip.Count < tempaccounts.Count)
+                                if (tempbillZip.Count < tempaccounts.Count)
                                 {
-                                    tempbillZip.Add(temp2?.ToString());
+                                    tempbillZip.Add(missingField);
                                 }
-                                if (String.IsNullOrEmpty(tempsvcStreetNumber.Count.ToString()) || tempsvcStreetNumber.Count < tempaccounts.Count)
+                                if (tempsvcStreetNumber.Count < tempaccounts.Count)
                                 {
-                                    tempsvcStreetNumber.Add(temp2?.ToString());
+                                    tempsvcStreetNumber.Add(missingField);
                                 }
-                                if (String.IsNullOrEmpty(tempsvcStreetName.Count.ToString()) || tempsvcStreetName.Count < tempaccounts.Count)
+                                if (tempsvcStreetName.Count < tempaccounts.Count)
                                 {
-                                    tempsvcStreetName.Add(temp2?.ToString());
+                                    tempsvcStreetName.Add(missingField);
                                 }
-                                if (String.IsNullOrEmpty(tempsvcStreetType.Count.ToString()) || tempsvcStreetType.Count < tempaccounts.Count)
+                                if (tempsvcStreetType.Count < tempaccounts.Count)
                                 {
-                                    tempsvcStreetType.Add(temp2?.ToString());
+                                    tempsvcStreetType.Add(missingField);
                                 }
-                                if (String.IsNullOrEmpty(tempsvcAddressUnit.Count.ToString()) || tempsvcAddressUnit.Count < tempaccounts.Count)
+                                if (tempsvcAddressUnit.Count < tempaccounts.Count)
                                 {
-                                    tempsvcAddressUnit.Add(temp2?.ToString());
+                                    tempsvcAddressUnit.Add(missingField);
                                 }
-                                if (String.IsNullOrEmpty(tempmeterNumber.Count.ToString()) || tempmeterNumber.Count < tempaccounts.Count)
+                                if (tempmeterNumber.Count < tempaccounts.Count)
                                 {
-                                    tempmeterNumber.Add(temp2?.ToString());
+                                    tempmeterNumber.Add(missingField);
                                 }
-                                if (String.IsNullOrEmpty(tempmapNumber.Count.ToString()) || tempmapNumber.Count < tempaccounts.Count)
+                                if (tempmapNumber.Count < tempaccounts.Count)
                                 {
-                                    tempmapNumber.Add(temp2?.ToString());
+                                    tempmapNumber.Add(missingField);
                                 }
-                                if (String.IsNullOrEmpty(tempdisconnectFlag.Count.ToString()) || tempdisconnectFlag.Count < tempaccounts.Count)
+                                if (tempdisconnectFlag.Count < tempaccounts.Count)
                                 {
-                                    tempdisconnectFlag.Add(temp2?.ToString());
+                                    tempdisconnectFlag.Add(missingField);
                                 }
-                                if (String.IsNullOrEmpty(tempservicetype.Count.ToString()) || tempservicetype.Count < tempaccounts.Count)
+                                if (tempservicetype.Count < tempaccounts.Count)
                                 {
-                                    tempservicetype.Add(temp2?.ToString());
+                                    tempservicetype.Add(missingField);
                                 }
                                 // This case reads no content, so the reader must be advanced
                                 // explicitly. Otherwise the loop would see the same element again
@@ -1110,38 +1104,38 @@ namespace ObroZa
                 for (int i = 0; i <= tempaccounts.Count - 1; i++)
                 {
                     //Only add the accounts to the Accounts list that are Active
-                    if ((accountStatusList[i]?.ToString() == "Active" || accountStatusList[i]?.ToString() == "Active Not Billed" || accountStatusList[i]?.ToString() == "Active Not Final"))
+                    if ((accountStatusList[i] == "Active" || accountStatusList[i] == "Active Not Billed" || accountStatusList[i] == "Active Not Final"))
                     {
-                        accounts.Add(tempaccounts[i]?.ToString());
-                        FirstNameList.Add(tempfirstName[i]?.ToString());
-                        LastNameList.Add(templastName[i]?.ToString());
-                        HomeAreaCodeList.Add(temphomeAreaCode[i]?.ToString());
-                        HomePhoneList.Add(temphomePhone[i]?.ToString());
-                        BillStreetNumberList.Add(tempbillStreetNumber[i]?.ToString());
-                        BillStreetNameList.Add(tempbillStreetName[i]?.ToString());
-                        BillStreetTypeList.Add(tempbillStreetType[i]?.ToString());
-                        BillCityList.Add(tempbillCity[i]?.ToString());
-                        BillStateList.Add(tempbillState[i]?.ToString());
-                        BillZipList.Add(tempbillZip[i]?.ToString());
-                        accountTypeList.Add(tempaccountType[i]?.ToString());
-                        svcStreetNameList.Add(tempsvcStreetName[i]?.ToString());
-                        svcStreetNumberList.Add(tempsvcStreetNumber[i]?.ToString());
-                        svcStreetTypeList.Add(tempsvcStreetType[i]?.ToString());
-                        svcAddressUnitList.Add(tempsvcAddressUnit[i]?.ToString());
-                        meterNumberList.Add(tempmeterNumber[i]?.ToString());
-                        mapNumberList.Add(tempmapNumber[i]?.ToString());
-                        disconnectFlagList.Add(tempdisconnectFlag[i]?.ToString());
-                        servicetypeList.Add(tempservicetype[i]?.ToString());
+                        accounts.Add(tempaccounts[i]);
+                        FirstNameList.Add(tempfirstName[i]);
+                        LastNameList.Add(templastName[i]);
+                        HomeAreaCodeList.Add(temphomeAreaCode[i]);
+                        HomePhoneList.Add(temphomePhone[i]);
+                        BillStreetNumberList.Add(tempbillStreetNumber[i]);
+                        BillStreetNameList.Add(tempbillStreetName[i]);
+                        BillStreetTypeList.Add(tempbillStreetType[i]);
+                        BillCityList.Add(tempbillCity[i]);
+                        BillStateList.Add(tempbillState[i]);
+                        BillZipList.Add(tempbillZip[i]);
+                        accountTypeList.Add(tempaccountType[i]);
+                        svcStreetNameList.Add(tempsvcStreetName[i]);
+                        svcStreetNumberList.Add(tempsvcStreetNumber[i]);
+                        svcStreetTypeList.Add(tempsvcStreetType[i]);
+                        svcAddressUnitList.Add(tempsvcAddressUnit[i]);
+                        meterNumberList.Add(tempmeterNumber[i]);
+                        mapNumberList.Add(tempmapNumber[i]);
+                        disconnectFlagList.Add(tempdisconnectFlag[i]);
+                        servicetypeList.Add(tempservicetype[i]);
                         // Service address is "number name type unit", joined by single spaces. For
                         // example, "12", "Main", "St" and a blank unit " " give "12 Main St  ",
                         // with trailing spaces.
-                        completeAddressList.Add(tempsvcStreetNumber[i]?.ToString() + " " + tempsvcStreetName[i]?.ToString() + " " + tempsvcStreetType[i]?.ToString() + " " + tempsvcAddressUnit[i]?.ToString());
+                        completeAddressList.Add(tempsvcStreetNumber[i] + " " + tempsvcStreetName[i] + " " + tempsvcStreetType[i] + " " + tempsvcAddressUnit[i]);
                         // The billing address leaves out city, state and zip; those stay in their
                         // own lists.
-                        completeBillAddressList.Add(tempbillStreetNumber[i]?.ToString() + " " + tempbillStreetName[i]?.ToString() + " " + tempbillStreetType[i]?.ToString());
+                        completeBillAddressList.Add(tempbillStreetNumber[i] + " " + tempbillStreetName[i] + " " + tempbillStreetType[i]);
                         // Builds "(area) number". For example, "555" and "1234567" give "(555)
                         // 1234567".
-                        completePhoneNumberList.Add("(" + temphomeAreaCode[i]?.ToString() + ") " + temphomePhone[i]?.ToString());
+                        completePhoneNumberList.Add("(" + temphomeAreaCode[i] + ") " + temphomePhone[i]);
                     }
                 }
 
@@ -1151,7 +1145,7 @@ namespace ObroZa
                 for (int i = 0; i <= accounts.Count-1; i++)
                 {
                     //Check to see if there is an electric meter number
-                    if (meterNumberList[i]?.ToString() != " " && accountTypeList[i]?.ToString() == "Electric")
+                    if (meterNumberList[i] != " " && accountTypeList[i] == "Electric")
                     {
 
                         OutageList.Add(accounts[i]);
