@@ -22,9 +22,7 @@ namespace ObroZa
             // call the dictionary from LoadingPage1 and create a new item for each value in the dictionary
             foreach (KeyValuePair<string, string> pair in LoadingPage1.dict)
             {
-                // A null key or value in the dictionary throws here, because ToString is called on
-                // it.
-                News.Add(new NewsItem { Header = pair.Key.ToString(), Text = pair.Value.ToString() });
+                News.Add(new NewsItem { Header = pair.Key, Text = pair.Value });
             }
             //reverse the order of the news feed objects so the newest shows up first
             News = new ObservableCollection<NewsItem>(News.Reverse());

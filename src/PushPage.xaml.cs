@@ -73,7 +73,7 @@ namespace ObroZa
                             // DisplayAlert has to run on the UI thread because plugin events may
                             // be raised on another thread.
                             Device.BeginInvokeOnMainThread(async () => {
-                                await Application.Current.MainPage.DisplayAlert("Alert", $"{bodyText}", "Ok");
+                                await Application.Current.MainPage.DisplayAlert("Alert", bodyText, "Ok");
                             });
                         }
                     }
@@ -91,7 +91,7 @@ namespace ObroZa
                     {
                         var bodyText = $"{p.Identifier}";
                         Device.BeginInvokeOnMainThread(async () => {
-                            await Application.Current.MainPage.DisplayAlert("Alert", $"{bodyText}", "Ok");
+                            await Application.Current.MainPage.DisplayAlert("Alert", bodyText, "Ok");
                         });
                     }
                     else
@@ -110,7 +110,7 @@ namespace ObroZa
                             {
                                 var bodyText = $"{p.Data["aps.alert.title"]}";
                                 Device.BeginInvokeOnMainThread(async () => {
-                                    await Application.Current.MainPage.DisplayAlert("Alert", $"{bodyText}", "Ok");
+                                    await Application.Current.MainPage.DisplayAlert("Alert", bodyText, "Ok");
                                 });
                             }
 
@@ -138,7 +138,7 @@ namespace ObroZa
                         {
                             var bodyText = $"{p.Data["body"]}";
                             Device.BeginInvokeOnMainThread(async () => {
-                                await Application.Current.MainPage.DisplayAlert("Alert", $"{bodyText}", "Ok");
+                                await Application.Current.MainPage.DisplayAlert("Alert", bodyText, "Ok");
                             });
                         }
                     }
@@ -154,7 +154,7 @@ namespace ObroZa
                     {
                         var bodyText = $"{p.Identifier}";
                         Device.BeginInvokeOnMainThread(async () => {
-                            await Application.Current.MainPage.DisplayAlert("Alert", $"{bodyText}", "Ok");
+                            await Application.Current.MainPage.DisplayAlert("Alert", bodyText, "Ok");
                         });
                     }
                     else
@@ -171,7 +171,7 @@ namespace ObroZa
                             {
                                 var bodyText = $"{p.Data["aps.alert.title"]}";
                                 Device.BeginInvokeOnMainThread(async () => {
-                                    await Application.Current.MainPage.DisplayAlert("Alert", $"{bodyText}", "Ok");
+                                    await Application.Current.MainPage.DisplayAlert("Alert", bodyText, "Ok");
                                 });
                             }
 
